@@ -1,0 +1,9 @@
+namespace DeviceManager.communication.btle {
+    public enum BTLEResult {
+        SUCCESS,
+        NOT_AVAILABLE,
+        PAIRING_FAILED,
+        NOT_SUPPORTED,
+        ERROR
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Plugin.device
+{
+    public class PluginDeviceHandlerResultCancelException : Exception
+    {
+        public PluginDeviceHandlerResultCancelException()
+        {
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using Plugin;
+using Plugin.communication;
+using System.Collections.Generic;
+
+namespace DrabeVex.communication.messages {
+    public class FileSystemDeleteMessage
+    {
+        public const int SIZE = 129;
+        public const uint CHECKSUM = 3221230527;
+        public const string TYPE_command = "uint8";
+        public const long MIN_command = 0;
+        public const long MAX_command = 255;
+        public const string TYPE_path = "String";
+        public const long SIZE_path = 128;
+        public int command;
+        private String _path = "";
+        public const Byte FILESYSTEM = (byte)240;
+
+        public FileSystemDeleteMessage()
+        {
+
+        }
+
+        public FileSystemDeleteMessage(byte[] buffer)
+        {
+            if (buffer.Length != getSize())
+            {
+                throw new Exception("messagesize("+getSize()+" bytes) not equal to buffersize("+buffer.Length+" bytes)");
+            }
+            fromBuffer(buffer, 0);
+        }
+
+        public FileSystemDeleteMessage(FileSystemDeleteMessage obj)
+        {
+            fromObject(obj);
+        }
+        //#############################
+        //# generic methods
+        public string getName()
+        {
+            return "FileSystemDeleteMessage";
+        }
+        public int getSize()
+        {
+            return SIZE;
+        }
+
+        public void fromObject(object obj)
+        {
+            if (!(obj is FileSystemDeleteMessage))
+            {
+                throw new Exception("Wrong class type");
+            }
+            fromObject((FileSystemDeleteMessage) obj);
+        }
+
+        public void fromObject(FileSystemDeleteMessage obj)
+        {
+            this.command = obj.command;
+            this.path = obj.path;
+        }
+
+        public void fromBuffer(byte[] buffer, int position)
+        {
+            if (position+getSize() > buffer.Length)
+            {
+                throw new Exception("buffersize("+buffer.Length+" bytes) to small for message("+getSize()+" bytes)");
+            }
+            this.command = NumberConvert.getUInt8(buffer, position);
+            position += 1;
+            this.path = NumberConvert.getString(buffer, position, 128);
+            position += 128;
+        }
+
+        public byte[] getBuffer()
+        {
+            List <byte> buffer = new List<byte>();
+            buffer.AddRange(NumberConvert.toBufferUInt8(this.command));
+            buffer.AddRange(NumberConvert.toBufferString(this.path, 128));
+            return buffer.ToArray();
+        }
+
+        public override bool Equals(Object obj)
+        {
+            if (obj is FileSystemDeleteMessage && Equals((FileSystemDeleteMessage)obj))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public bool Equals(FileSystemDeleteMessage obj)
+        {
+            if (this.command != obj.command)
+            {
+                return false;
+            }
+            if (this.path != obj.path)
+            {
+                return false;
+            }
+            return true;
+        }
+        //#############################
+        //# message specific methods
+
+        public void setDefaultValues()
+        {
+            throw new Exception("No default values available for this message");
+        }
+
+        public String path {
+            get {
+                return _path;
+            }
+            set {
+                if (value.Length > 128)
+                {
+                    _path = value.Substring(0,128);
+                }
+                else
+                {
+                    _path = value;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using Plugin.communication;
+
+namespace R3X_1_0_0.communication.messages
+{
+    /// <summary>
+    /// File system functions
+    /// </summary>
+    public class FileSystemListMessage:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    {
+        /// <summary>
+        /// Definition of the message id
+        /// </summary>
+        public const byte FILESYSTEM = 240;
+        /// <summary>
+        /// Definition of the message size
+        /// </summary>
+        public const int SIZE = 131;
+        /// <summary>
+        /// Definition of the message checksum
+        /// </summary>
+        public const uint CHECKSUM = 201220339;
+        /// <summary>
+        /// Definition of the type in the dictionary
+        /// </summary>
+        public const string TYPE_command = "uint8";
+        /// <summary>
+        /// Definition of the minimum value in the dictionary
+        /// </summary>
+        public const long MIN_command = 0;
+        /// <summary>
+        /// Definition of the maximum value in the dictionary
+        /// </summary>
+        public const long MAX_command = 255;
+        /// <summary>
+        /// Definition of the type in the dictionary
+        /// </summary>
+        public const string TYPE_path = "String";
+        /// <summary>
+        /// Definition of the size of the array in the dictionary
+        /// </summary>
+        public const long SIZE_path = 128;
+        /// <summary>
+        /// Definition of the type in the dictionary
+        /// </summary>
+        public const string TYPE_start_index = "uint16";
+        /// <summary>
+        /// Definition of the minimum value in the dictionary
+        /// </summary>
+        public const long MIN_start_index = 0;
+        /// <summary>
+        /// Definition of the maximum value in the dictionary
+        /// </summary>
+        public const long MAX_start_index = 65535;
+        /// <summary>
+        /// Command that answers that message
+        /// </summary>
+        public int command;
+        /// <summary>
+        /// String value to store the value ( contents have to be between )
+        /// </summary>
+        private string _path = "";
+        /// <summary>
+        /// Start index of list
+        /// </summary>
+        public int start_index;
+        /// <summary>
+        /// This class defines a FileSystemListMessage message. Use it to create a FileSystemListMessage message or to read the data from that message
+        /// </summary>
+        public FileSystemListMessage() {
+
+        }
+        /// <summary>
+        /// Constructor from a byte buffer, creates an instance of this class and import the message
+        /// </summary>
+        /// <param name="buffer">
+        /// Buffer containing all data
+        /// </param>
+        public FileSystemListMessage(byte[] buffer) {
+            if(buffer.Length != getSize())
+                throw new Exception("messagesize(" + getSize() + " bytes) not equal to buffersize(" + buffer.Length + " bytes)");
+
+            fromBuffer(buffer, 0);
+        }
+        /// <summary>
+        /// Copy constructor, creates a copy from given object
+        /// </summary>
+        /// <param name="obj">
+        /// FileSystemListMessage object to copy
+        /// </param>
+        public FileSystemListMessage(FileSystemListMessage obj) {
+            fromObject(obj);
+        }
+        /// <summary>
+        /// Function to get the name of the message as string
+        /// </summary>
+        /// <returns>
+        /// name of the message
+        /// </returns>
+        public string getName() {
+            return "FileSystemListMessage";
+        }
+        /// <summary>
+        /// Function to get the size of the message
+        /// </summary>
+        /// <returns>
+        /// size of the message in bytes
+        /// </returns>
+        public int getSize() {
+            return SIZE;
+        }
+        /// <summary>
+        /// Function to copy from another message
+        /// </summary>
+        /// <param name="obj">
+        /// object to copy
+        /// </param>
+        public void fromObject(object obj) {
+            if(!(obj is FileSystemListMessage))
+                throw new Exception("Wrong class type");
+
+            fromObject((FileSystemListMessage)obj);
+        }
+        /// <summary>
+        /// Function to copy from another message
+        /// </summary>
+        /// <param name="obj">
+        /// object to copy
+        /// </param>
+        public void fromObject(FileSystemListMessage obj) {
+            command = obj.command;
+            path = obj.path;
+            start_index = obj.start_index;
+        }
+        /// <summary>
+        /// Function to copy from byte buffer. It reads the exact message size
+        /// </summary>
+        /// <param name="buffer">
+        /// Buffer containing the message data
+        /// </param>
+        /// <param name="position">
+        /// Position to start reading
+        /// </param>
+        public void fromBuffer(byte[] buffer, int position) {
+            if(position + getSize() > buffer.Length)
+                throw new Exception("buffersize(" + buffer.Length + " bytes) to small for message(" + getSize() + " bytes)");
+
+            command = NumberConvert.getUInt8(buffer, position);
+            position += 1;
+            path = NumberConvert.getString(buffer, position, 128);
+            position += 128;
+            start_index = NumberConvert.getUInt16(buffer, position);
+            position += 2;//131 bytes used from buffer + 0 bits
+        }
+        /// <summary>
+        /// Function to copy to a byte buffer with size of the exact message size
+        /// </summary>
+        /// <returns>
+        /// Buffer containing data in correct order
+        /// </returns>
+        public byte[] getBuffer() {
+            List<byte> buffer = new List<byte>();
+            buffer.AddRange(NumberConvert.toBufferUInt8(command));
+            buffer.AddRange(NumberConvert.toBufferString(path, 128));
+            buffer.AddRange(NumberConvert.toBufferUInt16(start_index));
+            return buffer.ToArray();
+        }
+        /// <summary>
+        /// Implementation of IEquatable, to compare objects
+        /// </summary>
+        /// <param name="obj">
+        /// Object to compare with
+        /// </param>
+        /// <returns>
+        /// true if equal, false if different
+        /// </returns>
+        public override bool Equals(object obj) {
+            if(!(obj is FileSystemListMessage))
+                return false;
+            return Equals((FileSystemListMessage)obj);
+        }
+        /// <summary>
+        /// Implementation of IEquatable, to compare objects
+        /// </summary>
+        /// <param name="obj">
+        /// Object to compare with
+        /// </param>
+        /// <returns>
+        /// true if equal, false if different
+        /// </returns>
+        public bool Equals(FileSystemListMessage obj) {
+            if(!command.Equals(obj.command)) {
+                return false;
+            }
+            if(!path.Equals(obj.path)) {
+                return false;
+            }
+            if(!start_index.Equals(obj.start_index)) {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// Function to set all values to their defaults
+        /// </summary>
+        public void setDefaultValues() {
+            throw new Exception("No default values available for this message");
+        }
+        /// <summary>
+        /// Getter and setter function for the value. If stored chars are more than the array can store, it will be cut to fit the array
+        /// </summary>
+        public string path {
+            get {
+                return _path;
+            }
+
+            set {
+                if(value.Length > 128) {
+                    _path = value.Substring(0, 128);
+                }
+                else {
+                    _path = value;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using Plugin.communication;
+
+namespace R3X_1_0_0.communication.messages
+{
+    /// <summary>
+    /// Get next framebuffer
+    /// </summary>
+    public class RemoteControlDisplay:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    {
+        /// <summary>
+        /// Definition of the message id
+        /// </summary>
+        public const byte REMOTECONTROL_GETFRAMEBUFFER = 230;
+        /// <summary>
+        /// Definition of the message size
+        /// </summary>
+        public const int SIZE = 2;
+        /// <summary>
+        /// Definition of the message checksum
+        /// </summary>
+        public const uint CHECKSUM = 2626244484;
+        /// <summary>
+        /// Definition of the type in the dictionary
+        /// </summary>
+        public const string TYPE_page = "uint16";
+        /// <summary>
+        /// Definition of the minimum value in the dictionary
+        /// </summary>
+        public const long MIN_page = 0;
+        /// <summary>
+        /// Definition of the maximum value in the dictionary
+        /// </summary>
+        public const long MAX_page = 65535;
+        /// <summary>
+        /// Start page of framebuffer to read
+        /// </summary>
+        public int page;
+        /// <summary>
+        /// This class defines a RemoteControlDisplay message. Use it to create a RemoteControlDisplay message or to read the data from that message
+        /// </summary>
+        public RemoteControlDisplay() {
+
+        }
+        /// <summary>
+        /// Constructor from a byte buffer, creates an instance of this class and import the message
+        /// </summary>
+        /// <param name="buffer">
+        /// Buffer containing all data
+        /// </param>
+        public RemoteControlDisplay(byte[] buffer) {
+            if(buffer.Length != getSize())
+                throw new Exception("messagesize(" + getSize() + " bytes) not equal to buffersize(" + buffer.Length + " bytes)");
+
+            fromBuffer(buffer, 0);
+        }
+        /// <summary>
+        /// Copy constructor, creates a copy from given object
+        /// </summary>
+        /// <param name="obj">
+        /// RemoteControlDisplay object to copy
+        /// </param>
+        public RemoteControlDisplay(RemoteControlDisplay obj) {
+            fromObject(obj);
+        }
+        /// <summary>
+        /// Function to get the name of the message as string
+        /// </summary>
+        /// <returns>
+        /// name of the message
+        /// </returns>
+        public string getName() {
+            return "RemoteControlDisplay";
+        }
+        /// <summary>
+        /// Function to get the size of the message
+        /// </summary>
+        /// <returns>
+        /// size of the message in bytes
+        /// </returns>
+        public int getSize() {
+            return SIZE;
+        }
+        /// <summary>
+        /// Function to copy from another message
+        /// </summary>
+        /// <param name="obj">
+        /// object to copy
+        /// </param>
+        public void fromObject(object obj) {
+            if(!(obj is RemoteControlDisplay))
+                throw new Exception("Wrong class type");
+
+            fromObject((RemoteControlDisplay)obj);
+        }
+        /// <summary>
+        /// Function to copy from another message
+        /// </summary>
+        /// <param name="obj">
+        /// object to copy
+        /// </param>
+        public void fromObject(RemoteControlDisplay obj) {
+            page = obj.page;
+        }
+        /// <summary>
+        /// Function to copy from byte buffer. It reads the exact message size
+        /// </summary>
+        /// <param name="buffer">
+        /// Buffer containing the message data
+        /// </param>
+        /// <param name="position">
+        /// Position to start reading
+        /// </param>
+        public void fromBuffer(byte[] buffer, int position) {
+            if(position+getSize() > buffer.Length)
+                throw new Exception("buffersize(" + buffer.Length + " bytes) to small for message(" + getSize() + " bytes)");
+
+            page = NumberConvert.getUInt16(buffer, position);
+            position += 2;//2 bytes used from buffer + 0 bits
+        }
+        /// <summary>
+        /// Function to copy to a byte buffer with size of the exact message size
+        /// </summary>
+        /// <returns>
+        /// Buffer containing data in correct order
+        /// </returns>
+        public byte[] getBuffer() {
+            List<byte> buffer = new List<byte>();
+            buffer.AddRange(NumberConvert.toBufferUInt16(page));
+            return buffer.ToArray();
+        }
+        /// <summary>
+        /// Implementation of IEquatable, to compare objects
+        /// </summary>
+        /// <param name="obj">
+        /// Object to compare with
+        /// </param>
+        /// <returns>
+        /// true if equal, false if different
+        /// </returns>
+        public override bool Equals(object obj) {
+            if(!(obj is RemoteControlDisplay))
+                return false;
+            return Equals((RemoteControlDisplay)obj);
+        }
+        /// <summary>
+        /// Implementation of IEquatable, to compare objects
+        /// </summary>
+        /// <param name="obj">
+        /// Object to compare with
+        /// </param>
+        /// <returns>
+        /// true if equal, false if different
+        /// </returns>
+        public bool Equals(RemoteControlDisplay obj) {
+            if(!page.Equals(obj.page))
+                return false;
+            return true;
+        }
+        /// <summary>
+        /// Function to set all values to their defaults
+        /// </summary>
+        public void setDefaultValues() {
+            throw new Exception("No default values available for this message");
+        }
+    }
+}
