@@ -19,6 +19,7 @@ namespace STHControls.style
         private readonly Window window;
         private readonly UIElement[] dragAreas;
         private readonly UIElement[] excludedAreas;
+        private Point? dragStart;
 
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
@@ -52,7 +53,21 @@ namespace STHControls.style
 
         private void OnPreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (e.LeftButton == MouseButtonState.Pressed) return;
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                // The window moves once the pointer leaves the drag threshold, so a click on a button in a drag area stays a click.
+                if (dragStart.HasValue)
+                {
+                    Vector moved = e.GetPosition(window) - dragStart.Value;
+                    if (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance)
+                    {
+                        dragStart = null;
+                        window.DragMove();
+                    }
+                }
+                return;
+            }
+            dragStart = null;
             switch (edgeAt(e.GetPosition(window)))
             {
                 case 1: case 2: window.Cursor = Cursors.SizeWE; break;
@@ -78,12 +93,12 @@ namespace STHControls.style
             if (e.ClickCount == 2)
             {
                 window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                e.Handled = true;
             }
             else
             {
-                window.DragMove();
+                dragStart = e.GetPosition(window);
             }
-            e.Handled = true;
         }
 
         private static bool isWithin(DependencyObject element, UIElement area)
