@@ -1,7 +1,7 @@
 using System.Windows;
 
 using DeviceManager.communication;
-using VALLATECControls.util;
+using STHControls.util;
 
 namespace DeviceManager {
   public partial class FullscreenWindow : System.Windows.Window {

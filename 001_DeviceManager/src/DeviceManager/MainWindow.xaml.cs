@@ -13,9 +13,9 @@ using DeviceManager.gui.content;
 using DeviceManager.gui.main.tabpages;
 using DeviceManager.settings;
 using DeviceManager.remotedesktop.filetransfer;
-using VALLATECControls;
-using VALLATECControls.style;
-using VALLATECControls.util;
+using STHControls;
+using STHControls.style;
+using STHControls.util;
 
 namespace DeviceManager {
   public partial class MainWindow : System.Windows.Window {

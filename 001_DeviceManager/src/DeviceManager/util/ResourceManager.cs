@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-using VALLATECControls.util;
+using STHControls.util;
 
 namespace DeviceManager.util {
   public class ResourceManager {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows;
 using System.Xml;
 
-using VALLATECControls.util;
+using STHControls.util;
 
 namespace DeviceManager.util {
   public class StringResource {

@@ -2,7 +2,7 @@ using R3X_Dispatcher.communication;
 using R3X_Dispatcher.communication.messages;
 using R3X_Dispatcher.util;
 using Plugin.communication;
-using STHControlsR3XDISPATCHER.dialog;
+using STHControls.dialog;
 using System;
 using System.Collections.Generic;
 using System.IO;
