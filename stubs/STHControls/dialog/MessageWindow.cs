@@ -39,16 +39,5 @@ namespace STHControls.dialog
             text = DialogLayout.create(this, DialogLayout.icon(out circle, out sign), ok);
             IconType = Icon.INFO;
         }
-
-        /// <summary>A string given as Content is the message: it becomes the Text and the layout stays.</summary>
-        protected override void OnContentChanged(object oldContent, object newContent)
-        {
-            base.OnContentChanged(oldContent, newContent);
-            if (newContent is string && oldContent != null)
-            {
-                Text = (string)newContent;
-                Content = oldContent;
-            }
-        }
     }
 }

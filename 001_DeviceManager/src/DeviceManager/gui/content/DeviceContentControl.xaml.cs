@@ -834,7 +834,7 @@ namespace DeviceManager.gui.content
                         }
                         catch (Exception)
                         {
-                            new MessageWindow { IconType = MessageWindow.Icon.ERROR, Title = (string)FindResource("MANUAL_OPEN_FAILED_TITLE"), Content = (string)FindResource("MANUAL_OPEN_FAILED_TEXT"), Owner = Window.GetWindow(this) }.ShowDialog();
+                            new MessageWindow { IconType = MessageWindow.Icon.ERROR, Title = (string)FindResource("MANUAL_OPEN_FAILED_TITLE"), Text = (string)FindResource("MANUAL_OPEN_FAILED_TEXT"), Owner = Window.GetWindow(this) }.ShowDialog();
                         }
                     });
                     menu.Items.Add(i);
@@ -1079,7 +1079,7 @@ namespace DeviceManager.gui.content
         {
             if (noCloseHint != null)
             {
-                new MessageWindow { IconType = MessageWindow.Icon.INFO, Owner = getMainWindow(), Content = noCloseHint, Title = getMainWindow().Title }.Show();
+                new MessageWindow { IconType = MessageWindow.Icon.INFO, Owner = getMainWindow(), Text = noCloseHint, Title = getMainWindow().Title }.Show();
                 e.Cancel = true;
             }
 
