@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 using System.Globalization;
 
-using VALLATECControls.style;
+using STHControls.style;
 
 
 

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
-using VALLATECLogging;
+using STHLogging;
 
 namespace DeviceManager.communication.connection {
     /// <summary>

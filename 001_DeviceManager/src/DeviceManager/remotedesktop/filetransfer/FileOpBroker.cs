@@ -3,13 +3,4 @@ using STH_TransportServer;
 
 namespace DeviceManager.remotedesktop.filetransfer
 {
-    internal enum BrokerOp
-    {
-        CreateFolder,
-        Delete,
-        Rename,
-        UploadInit,
-        UploadChunk,
-        Shutdown,
-    }
 }

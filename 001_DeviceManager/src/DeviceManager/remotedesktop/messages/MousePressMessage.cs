@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using STHCommunication.convert;
+using Plugin.communication;
 
 namespace DeviceManager.remotedesktop.messages {
     public class MousePressMessage {
