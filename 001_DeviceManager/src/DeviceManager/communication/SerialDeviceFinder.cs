@@ -1,0 +1,129 @@
+using DeviceManager.communication.connection;
+using Plugin.device;
+using System;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+
+namespace DeviceManager.communication {
+    /// <summary>
+    /// Polls the serial ports ("AUTO": every port but the outgoing Bluetooth ones; else the one port named) for a device
+    /// and raises searchEvent, on its own thread, each time the state changes.
+    /// With DEVICE_FOUND the open port is handed over in the SerialConnection; it is watched until it is closed or gone.
+    /// </summary>
+    public class SerialDeviceFinder {
+        public enum EventType { COMPORT_NO_INTERFACE, COMPORT_BUSY, NO_DEVICE, DEVICE_FOUND }
+
+        public class DeviceFinderEventArgs : EventArgs {
+            public EventType eventType;
+            public SerialConnection serialconnection;
+            public VersionMessage deviceInfo;
+            public PluginDeviceType deviceType;
+        }
+
+        private const int POLL_INTERVAL = 1000; // Milliseconds
+
+        public event EventHandler<DeviceFinderEventArgs> searchEvent;
+
+        private readonly string comPort;
+        private readonly DeviceDetection deviceDetection;
+        private readonly object portLock = new object();
+        private Thread thread;
+        private volatile bool searching;
+        private EventType? lastState;
+        private SerialPort port;
+        private SerialConnection found;
+
+        public SerialDeviceFinder(string comPort) {
+            this.comPort = comPort;
+            deviceDetection = new DeviceDetection(Path.Combine(ApplicationData.ApplicationPath, "devices.ini"));
+        }
+
+        public void startSearch() {
+            lock(portLock) {
+                lastState = null;
+                searching = true;
+                if(thread == null) {
+                    thread = new Thread(run) { Name = "SerialDeviceFinder", IsBackground = true };
+                    thread.Start();
+                }
+            }
+        }
+
+        public void stopSearch() {
+            searching = false;
+        }
+
+        /// <summary>
+        /// Releases the port being probed (not one handed over with DEVICE_FOUND).
+        /// </summary>
+        public void closePort() {
+            lock(portLock) {
+                if(port != null) {
+                    try { port.Close(); } catch(Exception) { }
+                    port = null;
+                }
+            }
+        }
+
+        private void run() {
+            while(true) {
+                if(searching && (found == null || !found.SerialPort.IsOpen || !SerialPort.GetPortNames().Contains(found.SerialPort.PortName))) {
+                    found = null;
+                    search();
+                }
+                Thread.Sleep(POLL_INTERVAL);
+            }
+        }
+
+        private void search() {
+            var candidates = SerialPort.GetPortNames().Where(name => comPort == "AUTO" ? !COMPortInfo.getDetailedList().Any(p => p.Name == name && p.isBluetoothOutgoing) : name == comPort);
+            EventType state = EventType.COMPORT_NO_INTERFACE;
+            foreach(string name in candidates) {
+                // Opened as the Bluetooth connect does
+                SerialPort serialPort = new SerialPort(name, 115200, Parity.None, 8, StopBits.One) {
+                    Handshake = Handshake.None, DtrEnable = false, RtsEnable = false, ReadTimeout = 500, WriteTimeout = 500
+                };
+                try {
+                    serialPort.Open();
+                } catch(Exception) {
+                    state = state == EventType.NO_DEVICE ? state : EventType.COMPORT_BUSY;
+                    continue;
+                }
+                lock(portLock) {
+                    port = serialPort;
+                }
+                state = EventType.NO_DEVICE;
+                var connection = new SerialConnection(serialPort, name);
+                bool detected = false;
+                try {
+                    detected = deviceDetection.search(connection);
+                } catch(Exception) { }
+                lock(portLock) {
+                    if(detected && searching && port == serialPort) {
+                        port = null;
+                        found = connection;
+                    }
+                }
+                if(found == connection) {
+                    raise(new DeviceFinderEventArgs { eventType = EventType.DEVICE_FOUND, serialconnection = connection, deviceInfo = deviceDetection.deviceInfo, deviceType = deviceDetection.getDeviceTypeInfo() });
+                    return;
+                }
+                closePort();
+                if(!searching) {
+                    return;
+                }
+            }
+            raise(new DeviceFinderEventArgs { eventType = state });
+        }
+
+        private void raise(DeviceFinderEventArgs args) {
+            if(args.eventType != EventType.DEVICE_FOUND && args.eventType == lastState) {
+                return;
+            }
+            lastState = args.eventType;
+            searchEvent?.Invoke(this, args);
+        }
+    }
+}
