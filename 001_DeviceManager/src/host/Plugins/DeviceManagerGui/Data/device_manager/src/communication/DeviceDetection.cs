@@ -58,7 +58,8 @@ namespace DeviceManager.communication {
         }
 
         public PluginDeviceType getDeviceTypeInfo() {
-            return deviceType.getDeviceTypeInfo(deviceInfo.device);
+            // A device that devices.ini does not name keeps its id (the unsupported-device dialogs show #ID#).
+            return deviceType.getDeviceTypeInfo(deviceInfo.device) ?? new PluginDeviceType { ID = deviceInfo.device, Name = "", Type = "" };
         }
     }
 }
