@@ -49,6 +49,7 @@ namespace DeviceManager.communication.connection {
 
         public void close() {
             logwriter.WriteLine("Connection closed");
+            logwriter.Close();
             connection.close();
             
         }
