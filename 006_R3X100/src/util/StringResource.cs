@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using System.Xml;
 using System.IO;
 
-using VALLATECControlsR3X_1_0_0.util;
+using STHControls.util;
 
 
 namespace R3X_1_0_0.util

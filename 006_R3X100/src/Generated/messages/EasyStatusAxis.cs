@@ -4,7 +4,7 @@ using Plugin.communication;
 namespace R3X_1_0_0.communication.messages {
 
 	//::EASYCONTROL-CMD::
-	public class EasyStatusAxis:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize {
+	public class EasyStatusAxis:IMessageData, STHCommunication.data.IDataSerialize {
 
 		//messagesize
 		public new const int SIZE =  8;

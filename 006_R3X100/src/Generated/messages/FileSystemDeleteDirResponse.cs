@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Plugin.communication;
 namespace R3X_1_0_0.communication.messages {
 
-	public class FileSystemDeleteDirResponse:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize {
+	public class FileSystemDeleteDirResponse:IMessageData, STHCommunication.data.IDataSerialize {
 
 		//messagesize
 		public new const int SIZE =  2;

@@ -5,7 +5,7 @@ using Plugin.communication;
 namespace R3X_1_0_0.communication.messages {
 
 	// Uploading Data from the Target to the R3X plugin (target upload)
-	public class FileSystemUploadMessage:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize {
+	public class FileSystemUploadMessage:IMessageData, STHCommunication.data.IDataSerialize {
 
 		//messagesize
 		public new const int SIZE =  1163;

@@ -4,7 +4,7 @@ using Plugin.communication;
 namespace R3X_1_0_0.communication.messages {
 
 	// Uploading Data from the Target to the R3X plugin (target upload)
-	public class FileSystemUploadResponse:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize {
+	public class FileSystemUploadResponse:IMessageData, STHCommunication.data.IDataSerialize {
 
 		//messagesize
 		public new const int SIZE =  6;

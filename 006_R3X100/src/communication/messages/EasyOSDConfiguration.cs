@@ -1,4 +1,4 @@
-using VALLATECCommunicationR3X_1_0_0.data;
+using STHCommunication.data;
 using Plugin.communication;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Plugin.communication;
-using VALLATECCommunicationR3X_1_0_0.data;
+using STHCommunication.data;
 using System;
 using System.Collections.Generic;
 

@@ -6,9 +6,9 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Runtime.CompilerServices;
-using VALLATECControlsR3X_1_0_0.component.data.provider;
+using STHControls.component.data.provider;
 using System.Windows.Threading;
-using VALLATECCommunicationR3X_1_0_0.data;
+using STHCommunication.data;
 
 namespace R3X_1_0_0.communication
 {
@@ -85,7 +85,7 @@ namespace R3X_1_0_0.communication
         public void setDispatcher(Dispatcher dispatcher)
         {
             this.SystemConfigProvider = new UIDataProvider(this.config, dispatcher);
-            SystemConfigProvider.DataEvent += new EventHandler<VALLATECCommunicationR3X_1_0_0.data.DataEventArgs>(onDataEvent);
+            SystemConfigProvider.DataEvent += new EventHandler<STHCommunication.data.DataEventArgs>(onDataEvent);
         }
 
         public void setTimeout(Int32 timeout)
@@ -321,7 +321,7 @@ namespace R3X_1_0_0.communication
             }
         }
         
-        private void onDataEvent(object sender, VALLATECCommunicationR3X_1_0_0.data.DataEventArgs e)
+        private void onDataEvent(object sender, STHCommunication.data.DataEventArgs e)
         {
             // alle eventhandler informieren ( re/dispatching an UI )
             this.SystemConfigProvider.fireChange(null, 0);

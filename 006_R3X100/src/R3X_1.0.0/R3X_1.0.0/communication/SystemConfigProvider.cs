@@ -3,11 +3,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 
-using VALLATECCommunicationR3X_1_0_0.messagedata;
-using VALLATECControlsR3X_1_0_0.component.data.provider;
+using STHCommunication.messagedata;
+using STHControls.component.data.provider;
 using R3X_1_0_0.util;
 using R3X_1_0_0.communication.messages;
-using VALLATECControlsR3X_1_0_0.util;
+using STHControls.util;
 
 namespace R3X_1_0_0.communication
 {
@@ -19,7 +19,7 @@ namespace R3X_1_0_0.communication
         public UIDataProvider(Configuration config, Dispatcher dispatcher) : base(config)
         {
             this.valueChange = new DispatcherEventHandler<ValueChangeEventArgs>(this, dispatcher);
-            this.DataChanged += new EventHandler<VALLATECCommunicationR3X_1_0_0.data.DataChangedEventArgs>(OnDataChanged);
+            this.DataChanged += new EventHandler<STHCommunication.data.DataChangedEventArgs>(OnDataChanged);
         }
 
         public string getProviderName()
@@ -49,7 +49,7 @@ namespace R3X_1_0_0.communication
             return getDescription(reskey);
         }
 
-        private void OnDataChanged(object sender, VALLATECCommunicationR3X_1_0_0.data.DataChangedEventArgs e)
+        private void OnDataChanged(object sender, STHCommunication.data.DataChangedEventArgs e)
         {
             if (valueChange != null)
             {

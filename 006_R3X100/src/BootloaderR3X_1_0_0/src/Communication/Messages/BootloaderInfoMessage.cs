@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Message for bootloader information
     /// </summary>
-    public class BootloaderInfoMessage:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class BootloaderInfoMessage:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

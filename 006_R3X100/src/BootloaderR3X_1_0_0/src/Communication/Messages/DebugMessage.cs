@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Debug message, Don't mistake with log messages
     /// </summary>
-    public class DebugMessage:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class DebugMessage:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// File system functions
     /// </summary>
-    public class FileSystemMountMessage:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class FileSystemMountMessage:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Press a specific button
     /// </summary>
-    public class RemoteControlButton:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class RemoteControlButton:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Get next framebuffer
     /// </summary>
-    public class RemoteControlDisplay:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class RemoteControlDisplay:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

@@ -7,7 +7,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Answer of display info with info of all next frames
     /// </summary>
-    public class RemoteControlDisplayInfoResponse:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class RemoteControlDisplayInfoResponse:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the enum type

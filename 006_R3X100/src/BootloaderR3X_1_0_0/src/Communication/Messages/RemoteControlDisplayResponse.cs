@@ -8,7 +8,7 @@ namespace R3X_1_0_0.communication.messages
     /// <summary>
     /// Generic framebuffer response, length and type of buffer is depending on FramebufferInfoResponse
     /// </summary>
-    public class RemoteControlDisplayResponse:IMessageData, VALLATECCommunicationR3X_1_0_0.data.IDataSerialize
+    public class RemoteControlDisplayResponse:IMessageData, STHCommunication.data.IDataSerialize
     {
         /// <summary>
         /// Definition of the message id

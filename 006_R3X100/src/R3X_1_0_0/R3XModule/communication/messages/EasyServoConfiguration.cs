@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Plugin.communication;
-using VALLATECCommunicationR3X_1_0_0.data;
+using STHCommunication.data;
 
 namespace R3X_1_0_0.communication.messages
 {

@@ -5,7 +5,7 @@ namespace R3X_1_0_0.communication.messages {
     using System.Collections.Generic;
     using System.Linq;
     using Plugin.communication;
-    using VALLATECCommunicationR3X_1_0_0.data;
+    using STHCommunication.data;
     
 
     #endregion
