@@ -61,6 +61,7 @@ namespace R3X_1_0_0
                 }
                 catch
                 {
+                    Device = null;
                     return null;
                 }
 
@@ -76,6 +77,7 @@ namespace R3X_1_0_0
                 }
                 catch
                 {
+                    Device = null;
                     return null;
                 }
 

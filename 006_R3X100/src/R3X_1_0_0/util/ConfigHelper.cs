@@ -44,7 +44,7 @@ namespace R3X_1_0_0.util
             Dictionary<string, long> values = ReflectionHelper.analyse(config, "");
 
             // remove Version from Config
-            values.Remove("version");
+            values.Remove("system.version");
             
             ZipOutputStream output = new ZipOutputStream(File.Create(filename));
             output.UseZip64 = UseZip64.Off;
@@ -153,7 +153,7 @@ namespace R3X_1_0_0.util
 
                 Dictionary<string, long> exampleConfig = ReflectionHelper.analyse(new EasyConfiguration(), "");
 
-                exampleConfig.Remove("version");
+                exampleConfig.Remove("system.version");
 
                 result.system.version = 1;
 

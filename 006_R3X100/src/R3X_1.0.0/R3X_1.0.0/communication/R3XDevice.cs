@@ -198,7 +198,9 @@ namespace R3X_1_0_0.communication
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void resetConfiguration(bool fireEvents =  true)
         {
-            this.config = ConfigHelper.getDefaultConfig();
+            Configuration defaults = ConfigHelper.getDefaultConfig();
+            this.config.easy = defaults.easy;
+            this.config.expert = defaults.expert;
             // so alle attribute aktualisiert werden muessen wir die config an den provider uebergeben.
             if (fireEvents)
                 SystemConfigProvider.commit();
