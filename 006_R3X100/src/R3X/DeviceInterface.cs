@@ -3,9 +3,9 @@ using Plugin.device;
 using R3X_1_0_0.communication;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
-using VALLATECCommunicationR3X_1_0_0.messagefactory;
-using VALLATECControlsR3X_1_0_0.component.data.provider;
-using VALLATECControlsR3X_1_0_0.util;
+using STHCommunication.messagefactory;
+using STHControls.component.data.provider;
+using STHControls.util;
 using System;
 using System.IO;
 using System.Windows;
@@ -61,6 +61,7 @@ namespace R3X_1_0_0
                 }
                 catch
                 {
+                    Device = null;
                     return null;
                 }
 
@@ -76,6 +77,7 @@ namespace R3X_1_0_0
                 }
                 catch
                 {
+                    Device = null;
                     return null;
                 }
 
