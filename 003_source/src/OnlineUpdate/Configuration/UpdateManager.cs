@@ -46,7 +46,7 @@ namespace OnlineUpdate
             this.userName = "";
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\CYSALOR\Device Manager");
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ApplicationDefaults.REGISTRY_PATH);
                 this.userName = (string)key.GetValue("Username", "");
             }
             catch { }
@@ -120,7 +120,7 @@ namespace OnlineUpdate
 
             IniFile.Section section = serverState.getSection("updateserver");
 
-            if (Convert.ToInt32(section.getNumber("version", 0)) > 5)
+            if (Convert.ToInt32(section.getNumber("version", 0)) > ApplicationDefaults.UPDATER_VERSION)
                 res.NewInstallerNeeded = true;
 
 

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace OnlineUpdate.configuration
+{
+    public interface IUpdateConfiguration
+    {
+        string DisplayName { get; }
+
+        List<UpdateServer> UpdateServerList { get; }
+    }
+}
