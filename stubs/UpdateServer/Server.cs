@@ -19,7 +19,7 @@ namespace UpdateServer
 {
     public class Server : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private HttpListener listener;
         private readonly Thread thread;
 
         public string Folder { get; private set; }
@@ -38,17 +38,16 @@ namespace UpdateServer
             {
                 int p = (port != 0) ? port : freePort();
                 URL = "http://127.0.0.1:" + p + "/";
-                listener.Prefixes.Clear();
+                listener = new HttpListener();
                 listener.Prefixes.Add(URL);
                 try
                 {
                     listener.Start();
                     break;
                 }
-                catch (HttpListenerException)
+                catch (Exception) when (port == 0 && attempt < 5)
                 {
-                    if (port != 0 || attempt == 5)
-                        throw;
+                    // the free port was taken meanwhile (HttpListenerException, under Mono SocketException): try another
                 }
             }
             thread = new Thread(serve) { IsBackground = true, Name = "UpdateServer" };
