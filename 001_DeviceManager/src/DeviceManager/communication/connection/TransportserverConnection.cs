@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
-using VALLATECTransportServerControl;
+using STHTransportServerControl;
 
 namespace DeviceManager.communication.connection {
     /// <summary>

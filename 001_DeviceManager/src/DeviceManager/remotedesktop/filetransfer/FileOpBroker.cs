@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-using STH_TransportServer;
+using STHTransportServerControl;
 
 namespace DeviceManager.remotedesktop.filetransfer
 {
