@@ -80,6 +80,7 @@ namespace DeviceManager.communication {
         private void search() {
             var candidates = SerialPort.GetPortNames().Where(name => comPort == "AUTO" ? !COMPortInfo.getDetailedList().Any(p => p.Name == name && p.isBluetoothOutgoing) : name == comPort);
             EventType state = EventType.COMPORT_NO_INTERFACE;
+            SerialConnection interfaceConnection = null;
             foreach(string name in candidates) {
                 // Opened as the Bluetooth connect does
                 SerialPort serialPort = new SerialPort(name, 115200, Parity.None, 8, StopBits.One) {
@@ -96,6 +97,7 @@ namespace DeviceManager.communication {
                 }
                 state = EventType.NO_DEVICE;
                 var connection = new SerialConnection(serialPort, name);
+                interfaceConnection = interfaceConnection ?? connection;
                 bool detected = false;
                 try {
                     detected = deviceDetection.search(connection);
@@ -115,7 +117,8 @@ namespace DeviceManager.communication {
                     return;
                 }
             }
-            raise(new DeviceFinderEventArgs { eventType = state });
+            // NO_DEVICE names the interface port that answered nothing (the host's hint and its tools read it)
+            raise(new DeviceFinderEventArgs { eventType = state, serialconnection = interfaceConnection });
         }
 
         private void raise(DeviceFinderEventArgs args) {
