@@ -1,6 +1,7 @@
 using Plugin.communication;
 using R3X_Dispatcher.communication;
 using R3X_Dispatcher.communication.messages;
+using DrabeVex.communication.messages;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

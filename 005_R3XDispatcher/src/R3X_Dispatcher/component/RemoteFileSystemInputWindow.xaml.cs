@@ -1,10 +1,10 @@
-using VALLATECControlsR3X_1_0_0.component;
-using VALLATECControlsR3X_1_0_0.util;
+using STHControls.component;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
-namespace R3X_1_0_0.component
+namespace R3X_Dispatcher.component
 {
     public partial class RemoteFileSystemInputWindow : ExtendedWindow
     {
@@ -31,10 +31,10 @@ namespace R3X_1_0_0.component
         {
             if (Owner != null)
             {
-                var winDpi = UITool.getDisplayScaling(Owner);
+                var winDpi = VisualTreeHelper.GetDpi(Owner);
                 var winPos = Owner.PointToScreen(new Point(0,0));
-                Left = (winPos.X  / winDpi.X) + (Owner.ActualWidth  / 2.0) - ( ActualWidth /2.0);
-                Top = (winPos.Y  / winDpi.Y) + 150;
+                Left = (winPos.X  / winDpi.DpiScaleX) + (Owner.ActualWidth  / 2.0) - ( ActualWidth /2.0);
+                Top = (winPos.Y  / winDpi.DpiScaleY) + 150;
             }
 
             inputBox.SelectAll();
