@@ -195,12 +195,14 @@ namespace R3X_Dispatcher
 
 		private IPluginDeviceHandlerResult handleUnsupportedFirmware(IPluginDeviceManager launcher, string version)
 		{
-			QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
-			question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
-			question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
-			question.Owner = launcher.getMainWindow();
-
-			if (question.ShowDialog().GetValueOrDefault())
+			if (launcher.getMainWindow().Dispatcher.Invoke(() =>
+			{
+				QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
+				question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
+				question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
+				question.Owner = launcher.getMainWindow();
+				return question.ShowDialog().GetValueOrDefault();
+			}))
 			{
 				R3XDevice.getInstance().sendMessage(2, null);
 				attachConnectionChanged();
@@ -215,12 +217,14 @@ namespace R3X_Dispatcher
 
 		private IPluginDeviceHandlerResult handleUnknownFirmware(IPluginDeviceManager launcher, IPluginDevice device, string version)
 		{
-			QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
-			question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
-			question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
-			question.Owner = launcher.getMainWindow();
-
-			if (question.ShowDialog().GetValueOrDefault())
+			if (launcher.getMainWindow().Dispatcher.Invoke(() =>
+			{
+				QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
+				question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
+				question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
+				question.Owner = launcher.getMainWindow();
+				return question.ShowDialog().GetValueOrDefault();
+			}))
 			{
 				R3XDevice.getInstance().open(device.Connection);
 				R3XDevice.getInstance().sendMessage(2, null);
