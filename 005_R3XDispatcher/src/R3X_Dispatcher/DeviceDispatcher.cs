@@ -195,14 +195,7 @@ namespace R3X_Dispatcher
 
 		private IPluginDeviceHandlerResult handleUnsupportedFirmware(IPluginDeviceManager launcher, string version)
 		{
-			if (launcher.getMainWindow().Dispatcher.Invoke(() =>
-			{
-				QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
-				question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
-				question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
-				question.Owner = launcher.getMainWindow();
-				return question.ShowDialog().GetValueOrDefault();
-			}))
+			if (askUpdateFirmware(launcher, version))
 			{
 				R3XDevice.getInstance().sendMessage(2, null);
 				attachConnectionChanged();
@@ -217,14 +210,7 @@ namespace R3X_Dispatcher
 
 		private IPluginDeviceHandlerResult handleUnknownFirmware(IPluginDeviceManager launcher, IPluginDevice device, string version)
 		{
-			if (launcher.getMainWindow().Dispatcher.Invoke(() =>
-			{
-				QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
-				question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
-				question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
-				question.Owner = launcher.getMainWindow();
-				return question.ShowDialog().GetValueOrDefault();
-			}))
+			if (askUpdateFirmware(launcher, version))
 			{
 				R3XDevice.getInstance().open(device.Connection);
 				R3XDevice.getInstance().sendMessage(2, null);
@@ -236,6 +222,19 @@ namespace R3X_Dispatcher
 			{
 				return null;
 			}
+		}
+
+		/// <summary>Asks on the main window's thread whether the firmware shall be updated (handleDevice runs on a worker thread).</summary>
+		private static bool askUpdateFirmware(IPluginDeviceManager launcher, string version)
+		{
+			return launcher.getMainWindow().Dispatcher.Invoke(() =>
+			{
+				QuestionWindow question = new QuestionWindow() { Resources = { MergedDictionaries = { LanguageDict } } };
+				question.Title = (string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TITLE");
+				question.Text = ((string)question.FindResource("NOT_SUPPORTED_UPDATEFIRMWARE_TEXT")).Replace("$VERSION$", version);
+				question.Owner = launcher.getMainWindow();
+				return question.ShowDialog().GetValueOrDefault();
+			});
 		}
 
 		private IPluginDeviceHandler createDevicePlugin(Assembly device_dll_assembly)
