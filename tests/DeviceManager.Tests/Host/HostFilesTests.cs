@@ -74,7 +74,7 @@ namespace DeviceManager.Tests.Host
         /// The test runner has no entry assembly, and FileBrokerServer confines itself to the entry assembly's folder:
         /// so the broker runs as an exe of its own, written into a temporary program dir, in an AppDomain of its own.
         /// </summary>
-        private static string WriteBrokerExe(string dir)
+        internal static string WriteBrokerExe(string dir)
         {
             var name = new AssemblyName("FileBrokerTestHost");
             AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, dir);
