@@ -120,6 +120,12 @@ namespace DeviceManager.Tests.Transport
 
         private TransportServerControl loggedIn(string application, string description)
         {
+            return loggedIn(relay, controls, application, description);
+        }
+
+        /// <summary>A client logged in as user at the relay; controls takes it, to disconnect it at the end.</summary>
+        internal static TransportServerControl loggedIn(Relay relay, List<TransportServerControl> controls, string application, string description)
+        {
             TransportServerControl control = new TransportServerControl("127.0.0.1", relay.Port);
             control.ControlData.Application = application;
             control.ControlData.Description = description;
@@ -131,7 +137,7 @@ namespace DeviceManager.Tests.Transport
         }
 
         /// <summary>Connects and gives the first state after CONNECTING.</summary>
-        private static ConnectionState connect(TransportServerControl control)
+        internal static ConnectionState connect(TransportServerControl control)
         {
             BlockingCollection<ConnectionState> states = new BlockingCollection<ConnectionState>();
             control.ConnectionChanged += (s, e) => states.Add(e.State);
@@ -144,7 +150,7 @@ namespace DeviceManager.Tests.Transport
         }
 
         /// <summary>The one client that the manager's application lists.</summary>
-        private static Client listed(TransportServerControl manager)
+        internal static Client listed(TransportServerControl manager)
         {
             BlockingCollection<ClientList> lists = new BlockingCollection<ClientList>();
             manager.ClientListReceived += (s, e) => lists.Add(e.ClientList);
@@ -154,7 +160,7 @@ namespace DeviceManager.Tests.Transport
             return entry.Value;
         }
 
-        private static T take<T>(BlockingCollection<T> events)
+        internal static T take<T>(BlockingCollection<T> events)
         {
             Assert.True(events.TryTake(out T item, TIMEOUT));
             return item;

@@ -48,7 +48,7 @@ namespace DeviceManager.remotedesktop.filetransfer {
             }
         }
 
-        private static void execute(BrokerRequest request, string root, Dictionary<string, BinaryWriter> uploads, BrokerResponse response) {
+        internal static void execute(BrokerRequest request, string root, Dictionary<string, BinaryWriter> uploads, BrokerResponse response) {
             switch(request.Op) {
                 case BrokerOp.CreateFolder: {
                     string path = confine(root, request.Path);
