@@ -37,7 +37,7 @@ namespace DeviceManager.Tests.Host
         }
 
         /// <summary>A device that answers the 'v' probe and GETVERSION.</summary>
-        private static HostFakeConnection Device(long id)
+        internal static HostFakeConnection Device(long id)
         {
             return new HostFakeConnection(m => m.messageID == VersionMessage.GETVERSION ? VersionFrame(id) : null) { AnswerRaw = b => b == 'v' ? Encoding.ASCII.GetBytes("OK") : null };
         }

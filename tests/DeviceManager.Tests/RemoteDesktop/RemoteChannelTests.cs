@@ -195,5 +195,39 @@ namespace DeviceManager.Tests.Remote
                 Directory.Delete(dir, true);
             }
         }
+
+        /// <summary>Issue 7: as DeviceContentControl does, a channel "device" to a shared device and detection over it.</summary>
+        [Fact]
+        public void DetectionFindsAFakeDeviceBehindATransportServerChannel()
+        {
+            TransportServerControl share = loggedIn("RemoteSTHDevice", "COM3");
+            HostFakeConnection device = ConnectionTests.Device(30);
+            share.ChannelConnectionHandler += (s, e) =>
+            {
+                e.Handled = true;
+                try
+                {
+                    // the shared device: the bytes of the channel go to the fake device, its answers back
+                    for (int b = e.Channel.Stream.ReadByte(); b != -1; b = e.Channel.Stream.ReadByte())
+                    {
+                        device.writeBytes(new[] { (byte)b });
+                        while (device.available())
+                            e.Channel.Stream.WriteByte(device.readByte());
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            };
+            TransportServerControl manager = loggedIn("RemoteSTHDevice", "Device Manager");
+            var connection = new TransportserverConnection(open(manager, TransportServerTests.listed(manager).ID, "device"), "COM3");
+            var detection = new DeviceDetection(ConnectionTests.DevicesIni);
+
+            Assert.True(detection.search(connection));
+
+            Assert.Equal("false", connection.Info["DEVICE_SINGLEWIRE"]);
+            Assert.Equal("R3X", detection.getDeviceTypeInfo().Type);
+            Assert.Equal(VersionMessage.GETVERSION, Assert.Single(device.Received).messageID);
+        }
     }
 }
