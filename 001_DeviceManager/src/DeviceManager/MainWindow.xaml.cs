@@ -10,7 +10,6 @@ using Plugin.device;
 
 using DeviceManager.communication;
 using DeviceManager.gui.content;
-using DeviceManager.gui.main.tabpages;
 using DeviceManager.settings;
 using DeviceManager.remotedesktop.filetransfer;
 using STHControls;

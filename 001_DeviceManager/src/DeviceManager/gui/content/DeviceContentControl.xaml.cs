@@ -17,6 +17,8 @@ using DeviceManager.communication.btle;
 using DeviceManager.communication.connection;
 using DeviceManager.communication;
 using DeviceManager.util;
+using DeviceManager.settings;
+using UITool = DeviceManager.util.UITool;
 using OnlineUpdate;
 using static DeviceManager.devicelist.DeviceListWindow;
 
@@ -2044,7 +2046,7 @@ namespace DeviceManager.gui.content
                                 btleOpenResult = BTLEResult.ERROR;
                             }
 
-                            if (btleOpenResult != BTLEResult.OK)
+                            if (btleOpenResult != BTLEResult.SUCCESS)
                             {
                                 try
                                 {
@@ -2062,7 +2064,7 @@ namespace DeviceManager.gui.content
                             }
                         }
 
-                        if (btleOpenResult == BTLEResult.OK)
+                        if (btleOpenResult == BTLEResult.SUCCESS)
                         {
                             btleCon = new BTLEConnection(dev, e.btleAddressString, e.btleName);
 

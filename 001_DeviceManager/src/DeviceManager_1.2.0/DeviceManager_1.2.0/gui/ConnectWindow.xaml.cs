@@ -5,6 +5,7 @@ using DeviceManager.gui.content;
 using DeviceManager.communication;
 using DeviceManager.util;
 using STHControls.util;
+using UITool = DeviceManager.util.UITool;
 using STHLogging;
 
 namespace DeviceManager.gui

@@ -6,6 +6,7 @@ using DeviceManager.gui.content;
 using DeviceManager.communication;
 using DeviceManager.util;
 using STHControls.util;
+using UITool = DeviceManager.util.UITool;
 using STHLogging;
 using Plugin.device;
 using System.Windows.Controls;
