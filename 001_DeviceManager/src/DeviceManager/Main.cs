@@ -20,6 +20,7 @@ namespace DeviceManager {
     [STAThreadAttribute]
     [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
     public static void Main(string[] cmdline) {
+      AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionEvent;
       AssemblyResolver.init();
       runApplication(cmdline);      
     }

@@ -750,7 +750,7 @@ namespace DeviceManager.gui.content
             settingsWindow.AutoOpenExpert = (regkey.GetValue("AutoOpenExpert", "false").ToString() == "true");
             settingsWindow.RemoteShareDevice = (regkey.GetValue("RemoteShareDevice", "false").ToString() == "true");
             settingsWindow.RemoteShareDeviceManager = (regkey.GetValue("RemoteShareDeviceManager", "false").ToString() == "true");
-            settingsWindow.COMPort = regkey.GetValue("Comport", "").ToString();
+            settingsWindow.COMPort = regkey.GetValue("Comport", "AUTO").ToString();
 
             settingsWindow.Owner = getMainWindow();
 
@@ -788,11 +788,13 @@ namespace DeviceManager.gui.content
                 if (regkey.GetValue("Fullscreen", "false").ToString() == "true")
                 {
                     FullscreenWindow w = new FullscreenWindow();
+                    w.Title = ApplicationData.WindowName;
                     w.ShowDialog();
                 }
                 else
                 {
                     MainWindow w = new MainWindow();
+                    w.Title = ApplicationData.WindowName;
                     w.ShowDialog();
                 }
             }

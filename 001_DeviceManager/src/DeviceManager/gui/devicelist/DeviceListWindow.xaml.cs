@@ -673,7 +673,7 @@ namespace DeviceManager.devicelist
             // If 'e' is null, then we call the function manually to refresh.
             if (e == null || e.ChangedButton == MouseButton.Left)
             {
-                if (btleAvailable)
+                if (e == null || btAvailable)
                 {
                     btFiltered = !btFiltered;
                     if (!btFiltered)
