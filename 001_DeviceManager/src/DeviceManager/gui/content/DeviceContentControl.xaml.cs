@@ -17,6 +17,8 @@ using DeviceManager.communication.btle;
 using DeviceManager.communication.connection;
 using DeviceManager.communication;
 using DeviceManager.util;
+using DeviceManager.settings;
+using UITool = DeviceManager.util.UITool;
 using OnlineUpdate;
 using static DeviceManager.devicelist.DeviceListWindow;
 
@@ -748,7 +750,7 @@ namespace DeviceManager.gui.content
             settingsWindow.AutoOpenExpert = (regkey.GetValue("AutoOpenExpert", "false").ToString() == "true");
             settingsWindow.RemoteShareDevice = (regkey.GetValue("RemoteShareDevice", "false").ToString() == "true");
             settingsWindow.RemoteShareDeviceManager = (regkey.GetValue("RemoteShareDeviceManager", "false").ToString() == "true");
-            settingsWindow.COMPort = regkey.GetValue("Comport", "").ToString();
+            settingsWindow.COMPort = regkey.GetValue("Comport", "AUTO").ToString();
 
             settingsWindow.Owner = getMainWindow();
 
@@ -786,11 +788,13 @@ namespace DeviceManager.gui.content
                 if (regkey.GetValue("Fullscreen", "false").ToString() == "true")
                 {
                     FullscreenWindow w = new FullscreenWindow();
+                    w.Title = ApplicationData.WindowName;
                     w.ShowDialog();
                 }
                 else
                 {
                     MainWindow w = new MainWindow();
+                    w.Title = ApplicationData.WindowName;
                     w.ShowDialog();
                 }
             }
@@ -2044,7 +2048,7 @@ namespace DeviceManager.gui.content
                                 btleOpenResult = BTLEResult.ERROR;
                             }
 
-                            if (btleOpenResult != BTLEResult.OK)
+                            if (btleOpenResult != BTLEResult.SUCCESS)
                             {
                                 try
                                 {
@@ -2062,7 +2066,7 @@ namespace DeviceManager.gui.content
                             }
                         }
 
-                        if (btleOpenResult == BTLEResult.OK)
+                        if (btleOpenResult == BTLEResult.SUCCESS)
                         {
                             btleCon = new BTLEConnection(dev, e.btleAddressString, e.btleName);
 
