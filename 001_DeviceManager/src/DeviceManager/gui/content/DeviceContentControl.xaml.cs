@@ -268,16 +268,16 @@ namespace DeviceManager.gui.content
                 ((MainWindow)getMainWindow()).windowHandler.LockWindow = (regkey.GetValue("LockWindow", "false").ToString() == "true");
             }
 
-            if (!startedwithNews)
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                Dispatcher.BeginInvoke(new Action(() =>
+                finder = new SerialDeviceFinder(regkey.GetValue("Comport", "AUTO").ToString());
+                finder.searchEvent += OnSerialSearchEvent;
+                if (!startedwithNews) // else the search starts when the news page has finished (OnPluginHandlerFinished)
                 {
                     this.showDeviceWindow(DeviceWindowState.STATE_NOINTERFACE);
-                    finder = new SerialDeviceFinder(regkey.GetValue("Comport", "AUTO").ToString());
-                    finder.searchEvent += OnSerialSearchEvent;
                     finder.startSearch();
-                }));
-            }
+                }
+            }));
 
         }
 
