@@ -13,6 +13,13 @@ namespace STHControls.component.data.provider
             lock (providers) providers[provider.getProviderName()] = provider;
         }
 
+        /// <summary>The provider added under this name (null if none).</summary>
+        public static IDataProvider getProvider(string name)
+        {
+            IDataProvider provider;
+            lock (providers) return providers.TryGetValue(name, out provider) ? provider : null;
+        }
+
         /// <summary>Forgets every provider (the plug-in that added them ends).</summary>
         public static void dispose()
         {
