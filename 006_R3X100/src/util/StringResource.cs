@@ -85,6 +85,13 @@ namespace R3X_1_0_0.util
 
         }
 
+        /// <summary>The key of a configuration value's texts: its path without "easy." and without indices
+        /// ("easy.mode.1.aileron.pid.gain": "mode.aileron.pid.gain", "easy.system.servo.3": "system.servo").</summary>
+        public static String getKey(string path)
+        {
+            return Regex.Replace(path, @"^easy\.|\.\d+(?=\.|$)", "");
+        }
+
         public static void clear()
         {
             strings.Clear();
