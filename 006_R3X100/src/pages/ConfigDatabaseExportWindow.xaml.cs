@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-using VALLATECControlsR3X_1_0_0.component;
+using STHControls.component;
 
 namespace R3X_1_0_0.pages
 {
@@ -70,7 +70,7 @@ namespace R3X_1_0_0.pages
         {
             if (this.Owner != null)
             {
-                var dpi = VALLATECControlsR3X_1_0_0.util.UITool.getDisplayScaling(this.Owner);
+                var dpi = STHControls.util.UITool.getDisplayScaling(this.Owner);
                 var referencePos = this.Owner.PointToScreen(new Point(0, 0));
 
                 this.Left = (referencePos.X / dpi.X) + (this.Owner.ActualWidth / 2) - (this.ActualWidth / 2);

@@ -3,20 +3,20 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using STHControlsR3X_1_0_0;
+using STHControls;
 using Plugin.communication;
 
 using System.Collections.Generic;
 using System.Threading;
 using System.IO.Ports;
 using System.Windows.Media;
-using STHControlsR3X_1_0_0.component;
-using STHControlsR3X_1_0_0.component.data.provider;
+using STHControls.component;
+using STHControls.component.data.provider;
 using R3X_1_0_0.communication.messages;
-using STHControlsR3X_1_0_0.dialog;
+using STHControls.dialog;
 using Microsoft.Win32;
 using R3X_1_0_0.pages.debug;
-using STHControlsR3X_1_0_0.component.helper;
+using STHControls.component.helper;
 using R3X_1_0_0.pages;
 using R3X_1_0_0.util;
 using Plugin;
@@ -61,6 +61,7 @@ namespace R3X_1_0_0
             STHControlManager.DATACOMPONENT_AUTOUPDATE = AutoUpdate.ENABLED;
             STHControlManager.DATACOMPONENT_COMBOBOX_AUTOFILL = true;
             Resources.MergedDictionaries.Add(DeviceInterface.LanguageDict);
+            Resources.MergedDictionaries.Add(DeviceInterface.ToolbarImages);
 
             modePopup.setPopup(this.modePopupRoot);
             modePopup.Clicked += OnModeMenuSelection;
@@ -103,16 +104,18 @@ namespace R3X_1_0_0
             pageHandler.addSeparator((string)null);
             pageHandler.addPage(new pages.firmwareupdate.FirmwareUpdatePageProvider());
 
-            toolbar.SelectedTileId = "PAGE_info";
+            toolbar.SelectedTileId = "PAGE_INFO";
 
-            disconnect.ToolTip = STHControlsR3X_1_0_0.util.UITool.createTooltip((string)FindResource("TOOLTIP_DISCONNECT"), "", "", 220);
+            disconnect.ToolTip = STHControls.util.UITool.createTooltip((string)FindResource("TOOLTIP_DISCONNECT"), "", "", 220);
 
             // init main menu
             string grpcolor = "";
             string itmcolor = "";
             DeviceInterface.DeviceManager.addMainMenuItem("", grpcolor + FindResource("MENU_DEVICE"));
             DeviceInterface.DeviceManager.addMainMenuItem("device_restart", itmcolor + FindResource("MENU_RESTART"));
+            DeviceInterface.DeviceManager.addMainMenuItem("device_restart_bootloader", itmcolor + FindResource("MENU_RESTART_BOOTLOADER"));
             DeviceInterface.DeviceManager.addMainMenuItem("device_reset_config", itmcolor + FindResource("MENU_RESET_DEFAULT"));
+            DeviceInterface.DeviceManager.addMainMenuItem("device_info", itmcolor + FindResource("MENU_DEVICE_INFO"));
             DeviceInterface.DeviceManager.addMainMenuItem("device_disconnect", itmcolor + FindResource("MENU_DISCONNECT"));
 
             DeviceInterface.DeviceManager.addMainMenuItem("", grpcolor + FindResource("MENU_DATABACKUP"));
@@ -259,7 +262,7 @@ namespace R3X_1_0_0
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-                if ((files.Length == 1) && (System.IO.Path.GetExtension(files[0]).ToLower() == ".diconf"))
+                if ((files.Length == 1) && (System.IO.Path.GetExtension(files[0]).ToLower() == ".r3econf"))
                 {
                     e.Effects = DragDropEffects.Copy;
                 }
@@ -273,7 +276,7 @@ namespace R3X_1_0_0
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-                if ((files.Length == 1) && (System.IO.Path.GetExtension(files[0]).ToLower() == ".diconf"))
+                if ((files.Length == 1) && (System.IO.Path.GetExtension(files[0]).ToLower() == ".r3econf"))
                 {
                     importConfig(files[0]);
                 }
@@ -336,7 +339,7 @@ namespace R3X_1_0_0
 
                     if (w.ShowDialog() == true)
                     {
-                        toolbar.SelectedTileId = "info";
+                        toolbar.SelectedTileId = "PAGE_INFO";
 
                         this.Dispatcher.BeginInvoke((Action)(() =>
                         {

@@ -40,7 +40,6 @@ namespace R3X_1_0_0.component
                 version.options[4] = Convert.ToInt32(option5.Text);
                 version.options[5] = Convert.ToInt32(option6.Text);
                 version.options[6] = Convert.ToInt32(option7.Text);
-                version.options[7] = Convert.ToInt32(option8.Text);
 
                 version.major = Convert.ToInt32(softwaremajor.Text);
                 version.minor = Convert.ToInt32(softwareminor.Text);
@@ -70,7 +69,6 @@ namespace R3X_1_0_0.component
                 option5.Text = value.options[4].ToString();
                 option6.Text = value.options[5].ToString();
                 option7.Text = value.options[6].ToString();
-                option8.Text = value.options[7].ToString();
 
                 softwaremajor.Text = value.major.ToString();
                 softwareminor.Text = value.minor.ToString();

@@ -1,5 +1,5 @@
 using Plugin;
-using STHControlsR3X_1_0_0.control;
+using STHControls.control;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
 using System;
@@ -28,7 +28,7 @@ namespace R3X_1_0_0.component
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
-            STHControlsR3X_1_0_0.util.UITool.isInDesigner(this);
+            STHControls.util.UITool.isInDesigner(this);
         }
 
         public int CalibrationBEC

@@ -1,6 +1,6 @@
 using Plugin;
-using STHControlsR3X_1_0_0.component;
-using STHControlsR3X_1_0_0.component.helper;
+using STHControls.component;
+using STHControls.component.helper;
 using R3X_1_0_0.communication;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;

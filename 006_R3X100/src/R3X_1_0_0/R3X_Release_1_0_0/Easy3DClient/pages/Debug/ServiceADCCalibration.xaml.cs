@@ -1,5 +1,5 @@
 using Plugin;
-using STHControlsR3X_1_0_0.component;
+using STHControls.component;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
 using System.Windows;

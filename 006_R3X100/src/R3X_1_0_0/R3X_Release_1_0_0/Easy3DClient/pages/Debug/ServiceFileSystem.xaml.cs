@@ -1,4 +1,4 @@
-using STHControlsR3X_1_0_0.component;
+using STHControls.component;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;

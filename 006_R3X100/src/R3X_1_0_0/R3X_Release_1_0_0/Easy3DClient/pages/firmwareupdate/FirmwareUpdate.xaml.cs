@@ -1,6 +1,6 @@
 using Plugin;
-using STHControlsR3X_1_0_0.component.helper;
-using STHControlsR3X_1_0_0.dialog;
+using STHControls.component.helper;
+using STHControls.dialog;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
 using System;
@@ -9,6 +9,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using FirmwareItem = R3X_Dispatcher.pages.FirmwareItem;
 
 namespace R3X_1_0_0.pages.firmwareupdate
 {
@@ -97,7 +98,7 @@ namespace R3X_1_0_0.pages.firmwareupdate
                     string filename = FindResource("UPDATE_AUTOFILENAME").ToString();
                     filename = filename.Replace("$FROM$", VersionHelper.getSoftwareVersionString(versionInfo));
                     filename = filename.Replace("$TO$", version);
-                    DeviceInterface.Device.saveSystemConfigToFile(ConfigurationDatabase.getDeviceDatabaseFilename(filename, true) + ".daconf", DeviceInterface.Regkey.GetValue("Username", "").ToString(), "");
+                    DeviceInterface.Device.saveSystemConfigToFile(ConfigurationDatabase.getDeviceDatabaseFilename(filename, true) + ".r3econf", DeviceInterface.Regkey.GetValue("Username", "").ToString(), "");
                 }
 
                 DeviceInterface.DeviceManager.setData("r3x_firmwareupdate", version);

@@ -4,7 +4,7 @@ using R3X_1_0_0.util;
 
 namespace R3X_1_0_0.pages.firmwareupdate
 {
-    public class FirmwareUpdatePageProvider : STHControlsR3X_1_0_0.component.helper.IToolbarPage
+    public class FirmwareUpdatePageProvider : STHControls.component.helper.IToolbarPage
     {
         FirmwareUpdate easy;
 
