@@ -1,8 +1,8 @@
 using STHControls.component;
+using STHControls.util;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace R3X_Dispatcher.component
 {
@@ -31,10 +31,10 @@ namespace R3X_Dispatcher.component
         {
             if (Owner != null)
             {
-                var winDpi = VisualTreeHelper.GetDpi(Owner);
+                var winDpi = UITool.getDisplayScaling(Owner);
                 var winPos = Owner.PointToScreen(new Point(0,0));
-                Left = (winPos.X  / winDpi.DpiScaleX) + (Owner.ActualWidth  / 2.0) - ( ActualWidth /2.0);
-                Top = (winPos.Y  / winDpi.DpiScaleY) + 150;
+                Left = (winPos.X  / winDpi.X) + (Owner.ActualWidth  / 2.0) - ( ActualWidth /2.0);
+                Top = (winPos.Y  / winDpi.Y) + 150;
             }
 
             inputBox.SelectAll();
