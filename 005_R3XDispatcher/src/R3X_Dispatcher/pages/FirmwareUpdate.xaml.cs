@@ -59,7 +59,8 @@ namespace R3X_Dispatcher.pages
                 {
                     textBlock.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run(version + ",  ")));
                     string date = VersionHelper.getSoftwareDateString(deviceVersion);
-                    date = date.Substring(0, date.IndexOf(','));
+                    if (date.IndexOf(',') > 0)
+                        date = date.Substring(0, date.IndexOf(','));
                     textBlock.Inlines.Add(new System.Windows.Documents.Run(date));
                 }
                 else
