@@ -162,6 +162,7 @@ namespace R3X_Dispatcher.pages
                     statusTimer = null;
                 }
                 // Started Firmware Update
+                Close(false);
                 FirmwareUpdate firmwareUpdate = new FirmwareUpdate(firmwareVersion);
                 DeviceDispatcher.DeviceManager.showPage(firmwareUpdate, "");
             }
@@ -213,6 +214,7 @@ namespace R3X_Dispatcher.pages
                             statusTimer = null;
                         }
                         // Started Firmware Update
+                        Close(false);
                         FirmwareUpdate firmwareUpdate = new FirmwareUpdate("");
                         DeviceDispatcher.DeviceManager.showPage(firmwareUpdate, "");
                     }
@@ -231,6 +233,9 @@ namespace R3X_Dispatcher.pages
             if (DeviceDispatcher.DeviceManager != null)
             {
                 DeviceDispatcher.DeviceManager.MainMenuSelection -= OnMainMenuSelection;
+                DeviceDispatcher.DeviceManager.removeMainMenuItem("sdcard_edit");
+                DeviceDispatcher.DeviceManager.removeMainMenuItem("device_restart");
+                DeviceDispatcher.DeviceManager.removeMainMenuItem("device_reset_config");
             }
             if (statusTimer != null)
             {
