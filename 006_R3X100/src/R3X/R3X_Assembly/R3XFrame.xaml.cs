@@ -299,7 +299,7 @@ namespace R3X_1_0_0
                 MessageToast w = new MessageToast((string)FindResource("IMPORT_CONFIG_FAILED"), Window.GetWindow(this), MessageToastType.Error);
                 w.Show();
 
-                throw e;
+                ErrorLogger.write(e, "Error importing configuration");
             }
         }
 
@@ -388,7 +388,7 @@ namespace R3X_1_0_0
                             MessageToast popup = new MessageToast((string)FindResource("EXPORT_CONFIG_FAILED"), Window.GetWindow(this), MessageToastType.Error);
                             popup.Show();
 
-                            throw ex;
+                            ErrorLogger.write(ex, "Error exporting configuration");
                         }
                     }
                 }
