@@ -93,6 +93,7 @@ namespace R3X_1_0_0.pages
             {
                 this.Close();
                 filename = saveFileDialog.FileName;
+                comment = this.commentInput.Text;
             }
         }
 
