@@ -1495,7 +1495,7 @@ namespace DeviceManager.gui.content
                         }
                         else
                         {
-                            return;
+                            throw new Exception("No device found on daisy chain " + id);
                         }
                     }
 
