@@ -1591,7 +1591,10 @@ namespace DeviceManager.gui.content
                     if (hardwareConnection != null)
                         hardwareConnection.close();
 
-                    showDeviceConfigError(ex, device, deviceInfo, isSerialPort);
+                    if (ex is Plugin.device.PluginDeviceHandlerResultCancelException)
+                        lastErrorDeviceInfo = deviceInfo; // a cancel shows no error; the device is not taken up again at once, as after an error
+                    else
+                        showDeviceConfigError(ex, device, deviceInfo, isSerialPort);
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
