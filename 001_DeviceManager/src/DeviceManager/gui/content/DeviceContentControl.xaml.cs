@@ -1473,6 +1473,7 @@ namespace DeviceManager.gui.content
             {
                 System.Threading.Thread.CurrentThread.Name = "DeviceManager::startDeviceConfig";
                 System.Threading.Thread.CurrentThread.IsBackground = false;
+                bool errorShown = false;
                 try
                 {
                     if (this.finder != null)
@@ -1583,6 +1584,7 @@ namespace DeviceManager.gui.content
                             connection = null;
                         }
                         showDeviceConfigError(exHandler, device, deviceInfo, isSerialPort);
+                        errorShown = true;
                         throw new Exception("No device handler found for device");
                     }
                 }
@@ -1593,7 +1595,7 @@ namespace DeviceManager.gui.content
 
                     if (ex is Plugin.device.PluginDeviceHandlerResultCancelException)
                         lastErrorDeviceInfo = deviceInfo; // a cancel shows no error; the device is not taken up again at once, as after an error
-                    else
+                    else if (!errorShown)
                         showDeviceConfigError(ex, device, deviceInfo, isSerialPort);
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
