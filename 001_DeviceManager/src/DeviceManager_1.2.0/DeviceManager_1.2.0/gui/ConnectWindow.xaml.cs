@@ -38,6 +38,7 @@ namespace DeviceManager.gui
             this.progress.Maximum = 1;
             this.progress.Value=0;
             launcher.DeviceManagerDataChanged += OnDataChanged;
+            Closed += (s, e) => launcher.DeviceManagerDataChanged -= OnDataChanged;
             this.Owner = launcher.getMainWindow();
         }
 
@@ -70,7 +71,6 @@ namespace DeviceManager.gui
                 resName = "connection_transportserver";
             }
             this.deviceType.Source = (ImageSource)this.FindResource(resName);
-            deviceControl.DeviceManagerDataChanged += OnDataChanged;
             OnDataChanged(this, EventArgs.Empty);
             this.InvalidateVisual();
             this.Show();
