@@ -427,6 +427,7 @@ namespace DeviceManager.devicelist
             ToolTip tooltip = util.UITool.createTooltip((string)FindResource("WIFIFILTER_NOT_DEFINED_TOOLTIP"));
             tooltip.MaxWidth = 400;
             filterWifi.ToolTip = tooltip;
+            filterWifiImage.Source = (ImageSource)FindResource("connection_wifi_disabled");
 
             tcpAvailable = false;
 
