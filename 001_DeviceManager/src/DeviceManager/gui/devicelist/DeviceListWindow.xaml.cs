@@ -520,7 +520,7 @@ namespace DeviceManager.devicelist
             deviceItem.MouseUp += OnTCPConnectPressed;
             deviceItem.Tag = tcpDevice;
 
-            tcpList.Add(addressString, tcpDevice);
+            tcpList.Add(addressString + ":" + port, tcpDevice);
 
             tcpAvailable = true;
             filterWifi.ToolTip = util.UITool.createTooltip((string)FindResource("WIFIFILTER_TOOLTIP"));
