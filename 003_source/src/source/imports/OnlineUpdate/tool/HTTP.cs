@@ -50,7 +50,10 @@ namespace OnlineUpdate.tool
                     if (TransferProgressChanged != null)
                         TransferProgressChanged(this, args);
                     if (args.Cancel)
+                    {
+                        request.Abort(); // drops the connection: closing the reply alone may read it to its end
                         throw new OperationCanceledException("Transfer canceled: " + url);
+                    }
                 }
                 return data.ToArray();
             }
