@@ -89,13 +89,14 @@ namespace UpdateServer
                         context.Response.StatusCode = 404;
                     else
                         context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
                 }
                 catch (Exception e)
                 {
-                    context.Response.StatusCode = 500;
+                    // no reply, or the client went away (a canceled download): the connection is dropped
                     Console.Error.WriteLine(e);
+                    context.Response.Abort();
                 }
-                context.Response.Close();
             }
         }
 
