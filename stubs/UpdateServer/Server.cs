@@ -4,6 +4,7 @@
 //   Packages.ini                  package definition (package.php; its MD5 is state.php's packages=)
 //   News.<lang>.txt               news (news.php; the first _ENTRY_ of News.deutsch.txt is state.php's news=)
 //   <P>/<P>_<timestamp>.zip       the updates of package P (list.php, download.php)
+//   OnlineUpdater.version         the updater version offered (state.php's version=; without it 0, no new installer)
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -24,16 +25,12 @@ namespace UpdateServer
 
         public string Folder { get; private set; }
 
-        // the updater version state.php reports; a greater one than the client's asks for a new installer
-        public int UpdaterVersion { get; set; }
-
         // base URL, ending in '/'
         public string URL { get; private set; }
 
         public Server(string folder, int port = 0)
         {
             Folder = folder;
-            UpdaterVersion = 5;
             for (int attempt = 0; ; attempt++)
             {
                 int p = (port != 0) ? port : freePort();
@@ -123,7 +120,7 @@ namespace UpdateServer
             switch (script)
             {
                 case "state.php":
-                    return text("[updateserver]\nversion=" + UpdaterVersion + "\nnews=" + newsTimestamp()
+                    return text("[updateserver]\nversion=" + updaterVersion() + "\nnews=" + newsTimestamp()
                         + "\npackages=" + md5(Path.Combine(Folder, "Packages.ini")) + "\n");
                 case "list.php":
                     string package = parameters["package"];
@@ -163,6 +160,12 @@ namespace UpdateServer
             }
             stamps.Sort();
             return stamps;
+        }
+
+        private string updaterVersion()
+        {
+            string file = Path.Combine(Folder, "OnlineUpdater.version");
+            return File.Exists(file) ? File.ReadAllText(file).Trim() : "0";
         }
 
         private string newsTimestamp()

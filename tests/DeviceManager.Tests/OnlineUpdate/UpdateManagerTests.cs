@@ -59,7 +59,7 @@ namespace DeviceManager.Tests.Update
                 setup.AddUpdate("R3X", 201903030000, "R3X.dll", "v3");
                 Assert.True(manager.checkUpdatesAvailable());
 
-                setup.Server.UpdaterVersion = ApplicationDefaults.UPDATER_VERSION + 1;
+                UpdateSetup.Write(setup.ServerDir, "OnlineUpdater.version", (ApplicationDefaults.UPDATER_VERSION + 1).ToString());
                 Assert.Equal(UpdateResult.NEW_INSTALLER_NEEDED, manager.update());
                 Assert.Equal("v2", setup.Read("R3X.dll"));
             }
