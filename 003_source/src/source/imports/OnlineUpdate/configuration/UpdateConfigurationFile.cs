@@ -32,11 +32,12 @@ namespace OnlineUpdate.configuration
 
         private static UpdateServer createServer(string name, IniFile.Section section)
         {
+            section = section ?? new IniFile.Section("server");
             UpdateServer server = new UpdateServer();
             server.Name = name;
-            server.URL = (section != null) ? section.getString("url", ApplicationDefaults.UPDATE_URL) : ApplicationDefaults.UPDATE_URL;
-            server.Group = (section != null) ? section.getString("group", "") : "";
-            server.Password = (section != null) ? section.getString("password", "") : "";
+            server.URL = section.getString("url", ApplicationDefaults.UPDATE_URL);
+            server.Group = section.getString("group", "");
+            server.Password = section.getString("password", "");
             return server;
         }
 
