@@ -24,7 +24,6 @@ namespace DeviceManager.Tests.Fakes
         public Func<Message, byte[]> Answer;
         /// <summary>Bytes to send back for a byte written outside a frame, such as the 'v' probe.</summary>
         public Func<byte, byte[]> AnswerRaw;
-        public bool Closed;
 
         public FakeDevice(Func<Message, byte[]> answer = null)
         {
@@ -106,7 +105,7 @@ namespace DeviceManager.Tests.Fakes
         public Message sendMessageAndReceive(byte messageID, byte[] data = null, bool retry = true) => coder.sendMessageAndReceive(messageID, data, retry);
         public bool sendMessage(byte messageID, byte[] data = null) => coder.sendMessage(messageID, data);
         public Message readMessage(bool retry = true) => coder.readMessage(retry);
-        public void close() { Closed = true; }
+        public void close() { }
         public event EventHandler RequestClose;
     }
 }
