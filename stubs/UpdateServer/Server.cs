@@ -1,5 +1,5 @@
 // Stand-in for the online update server (ApplicationDefaults.UPDATE_URL), which cannot be had:
-// a small HTTP server on 127.0.0.1 that answers the scripts OnlineUpdate.UpdateManager calls,
+// a small HTTP server on this machine (localhost) that answers the scripts OnlineUpdate.UpdateManager calls,
 // computing every reply from a folder of files:
 //   Packages.ini                  package definition (package.php; its MD5 is state.php's packages=)
 //   News.<lang>.txt               news (news.php; the first _ENTRY_ of News.deutsch.txt is state.php's news=)
@@ -34,7 +34,8 @@ namespace UpdateServer
             for (int attempt = 0; ; attempt++)
             {
                 int p = (port != 0) ? port : freePort();
-                URL = "http://127.0.0.1:" + p + "/";
+                // localhost, not 127.0.0.1: on Windows, HTTP.sys lets a user who is no administrator listen only there
+                URL = "http://localhost:" + p + "/";
                 listener = new HttpListener();
                 listener.Prefixes.Add(URL);
                 try
