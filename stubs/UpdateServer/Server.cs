@@ -1,9 +1,10 @@
 // Stand-in for the online update server (ApplicationDefaults.UPDATE_URL), which cannot be had:
-// a small HTTP server on 127.0.0.1 that answers the scripts OnlineUpdate.UpdateManager calls,
+// a small HTTP server on this machine (localhost) that answers the scripts OnlineUpdate.UpdateManager calls,
 // computing every reply from a folder of files:
 //   Packages.ini                  package definition (package.php; its MD5 is state.php's packages=)
 //   News.<lang>.txt               news (news.php; the first _ENTRY_ of News.deutsch.txt is state.php's news=)
 //   <P>/<P>_<timestamp>.zip       the updates of package P (list.php, download.php)
+//   OnlineUpdater.version         the updater version offered (state.php's version=; without it 0, no new installer)
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -24,20 +25,17 @@ namespace UpdateServer
 
         public string Folder { get; private set; }
 
-        // the updater version state.php reports; a greater one than the client's asks for a new installer
-        public int UpdaterVersion { get; set; }
-
         // base URL, ending in '/'
         public string URL { get; private set; }
 
         public Server(string folder, int port = 0)
         {
             Folder = folder;
-            UpdaterVersion = 5;
             for (int attempt = 0; ; attempt++)
             {
                 int p = (port != 0) ? port : freePort();
-                URL = "http://127.0.0.1:" + p + "/";
+                // localhost, not 127.0.0.1: on Windows, HTTP.sys lets a user who is no administrator listen only there
+                URL = "http://localhost:" + p + "/";
                 listener = new HttpListener();
                 listener.Prefixes.Add(URL);
                 try
@@ -89,13 +87,14 @@ namespace UpdateServer
                         context.Response.StatusCode = 404;
                     else
                         context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
                 }
                 catch (Exception e)
                 {
-                    context.Response.StatusCode = 500;
+                    // no reply, or the client went away (a canceled download): the connection is dropped
                     Console.Error.WriteLine(e);
+                    context.Response.Abort();
                 }
-                context.Response.Close();
             }
         }
 
@@ -122,7 +121,7 @@ namespace UpdateServer
             switch (script)
             {
                 case "state.php":
-                    return text("[updateserver]\nversion=" + UpdaterVersion + "\nnews=" + newsTimestamp()
+                    return text("[updateserver]\nversion=" + updaterVersion() + "\nnews=" + newsTimestamp()
                         + "\npackages=" + md5(Path.Combine(Folder, "Packages.ini")) + "\n");
                 case "list.php":
                     string package = parameters["package"];
@@ -162,6 +161,12 @@ namespace UpdateServer
             }
             stamps.Sort();
             return stamps;
+        }
+
+        private string updaterVersion()
+        {
+            string file = Path.Combine(Folder, "OnlineUpdater.version");
+            return File.Exists(file) ? File.ReadAllText(file).Trim() : "0";
         }
 
         private string newsTimestamp()
