@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace DeviceManager.communication {
     /// <summary>
-    /// A COM port and, for an outgoing Bluetooth SPP port, the paired device.
+    /// A COM port, whether a USB serial adapter holds it and, for an outgoing Bluetooth SPP port, the paired device.
     /// The list is read once in the background (WMI is slow); Main starts it before the window opens.
     /// </summary>
     public class COMPortInfo {
@@ -21,6 +21,7 @@ namespace DeviceManager.communication {
         private static List<COMPortInfo> cache;
 
         public string Name { get; private set; }
+        public bool isUSB { get; private set; }
         public bool isBluetoothOutgoing { get; private set; }
         public string BluetoothName { get; private set; }
         public string BluetoothAdress { get; private set; }
@@ -44,10 +45,10 @@ namespace DeviceManager.communication {
             try {
                 return readWMI();
             } catch(Exception) {
-                // No WMI (not Windows): the port names only
+                // No WMI (not Windows): the port names only; the device is unknown, so each port counts as USB
                 var list = new List<COMPortInfo>();
                 foreach(string name in SerialPort.GetPortNames()) {
-                    list.Add(new COMPortInfo { Name = name });
+                    list.Add(new COMPortInfo { Name = name, isUSB = true });
                 }
                 return list;
             }
@@ -64,6 +65,7 @@ namespace DeviceManager.communication {
                     var info = new COMPortInfo { Name = port.Groups[1].Value };
                     // e.g. BTHENUM\{00001101-...}_LOCALMFG&0002\7&2A4A6D2B&0&001122334455_C00000000; an incoming port has address 0
                     string id = (entity["PNPDeviceID"] as string ?? "").ToUpperInvariant();
+                    info.isUSB = id.Contains("VID_"); // a USB vendor id, e.g. USB\VID_0403&PID_6001\..., FTDIBUS\VID_0403+...
                     Match address = Regex.Match(id, @"&([0-9A-F]{12})_");
                     if(id.StartsWith(BLUETOOTH_SPP) && address.Success && address.Groups[1].Value != "000000000000") {
                         info.isBluetoothOutgoing = true;

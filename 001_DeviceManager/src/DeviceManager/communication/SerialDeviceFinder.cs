@@ -8,9 +8,10 @@ using System.Threading;
 
 namespace DeviceManager.communication {
     /// <summary>
-    /// Polls the serial ports ("AUTO": every port but the outgoing Bluetooth ones; else the one port named) for a device
+    /// Polls the serial ports ("AUTO": the USB serial adapters; else the one port named) for a device
     /// and raises searchEvent, on its own thread, each time the state changes.
-    /// With DEVICE_FOUND the open port is handed over in the SerialConnection; it is watched until it is closed or gone.
+    /// With DEVICE_FOUND the open port is handed over in the SerialConnection; it is watched until it is closed or gone
+    /// (the host closes one it does not take over), then the search goes on.
     /// </summary>
     public class SerialDeviceFinder {
         public enum EventType { COMPORT_NO_INTERFACE, COMPORT_BUSY, NO_DEVICE, DEVICE_FOUND }
@@ -78,7 +79,7 @@ namespace DeviceManager.communication {
         }
 
         private void search() {
-            var candidates = SerialPort.GetPortNames().Where(name => comPort == "AUTO" ? !COMPortInfo.getDetailedList().Any(p => p.Name == name && p.isBluetoothOutgoing) : name == comPort);
+            var candidates = SerialPort.GetPortNames().Where(name => comPort == "AUTO" ? COMPortInfo.getDetailedList().Any(p => p.Name == name && p.isUSB) : name == comPort);
             EventType state = EventType.COMPORT_NO_INTERFACE;
             SerialConnection interfaceConnection = null;
             foreach(string name in candidates) {

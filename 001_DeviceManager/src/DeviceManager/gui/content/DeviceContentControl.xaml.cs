@@ -1821,6 +1821,7 @@ namespace DeviceManager.gui.content
                             if (e.deviceInfo.Equals(this.lastErrorDeviceInfo))
                             {
                                 showConnectWindow = false;
+                                e.serialconnection.close(); // not taken over: the port is released, the finder goes on watching
                             }
                             else
                             {
