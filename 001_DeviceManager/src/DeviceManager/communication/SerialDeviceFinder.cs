@@ -54,6 +54,7 @@ namespace DeviceManager.communication {
 
         public void stopSearch() {
             searching = false;
+            closePort();
         }
 
         /// <summary>
