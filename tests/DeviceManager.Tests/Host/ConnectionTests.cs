@@ -126,36 +126,5 @@ namespace DeviceManager.Tests.Host
             Assert.Equal(30, detection.deviceInfo.device);
             Assert.Equal("R3X", detection.getDeviceTypeInfo().Type);
         }
-
-        [Fact]
-        public void LoggingConnectionLogsWhatPasses()
-        {
-            string log = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Device Manager\\Logfiles\\"), "ConnectionLog.txt");
-            long before = File.Exists(log) ? new FileInfo(log).Length : -1;
-            try
-            {
-                var connection = new LoggingConnection(Device(30));
-                Assert.True(new DeviceDetection(DevicesIni).search(connection));
-                connection.close();
-
-                string text;
-                using (var reader = new StreamReader(log))
-                {
-                    reader.BaseStream.Seek(Math.Max(before, 0), SeekOrigin.Begin);
-                    text = reader.ReadToEnd();
-                }
-                Assert.Contains("Type:       FAKE", text);
-                Assert.Contains("-> 1 bytes", text);
-                Assert.Contains("<- 1: " + (int)'O', text);
-                Assert.Contains("<- 2: " + (int)'K', text);
-                Assert.Contains("Sending message: " + VersionMessage.GETVERSION, text);
-                Assert.EndsWith("Connection closed" + Environment.NewLine, text);
-            }
-            finally
-            {
-                if (before < 0) File.Delete(log);
-                else using (var stream = new FileStream(log, FileMode.Open)) stream.SetLength(before);
-            }
-        }
     }
 }

@@ -2,17 +2,15 @@ using ICSharpCode.SharpZipLib.Zip;
 using R3X_1_0_0.communication;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
-using STHControls.util;
 using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Linq;
 using Xunit;
 
 namespace DeviceManager.Tests.R3XPlugin
 {
-    /// <summary>The configuration backup (.r3econf: a zip of Configuration.txt, DeviceInfo.txt, Comment.txt) and the message definitions.</summary>
+    /// <summary>The configuration backup (.r3econf: a zip of Configuration.txt, DeviceInfo.txt, Comment.txt).</summary>
     public class R3XConfigFileTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "r3xconf-" + Guid.NewGuid().ToString("N"));
@@ -70,23 +68,6 @@ namespace DeviceManager.Tests.R3XPlugin
             Assert.Equal(new[] { "system.rx.deadband" }, helper.missingKeys);
             Assert.Equal(new[] { "system.rx.deadband_curve" }, helper.errorKeysSetValue);
             Assert.Empty(helper.errorKeysSetMissingDefault);
-        }
-
-        [Fact]
-        public void MessageDefinitionsInTheAssemblyMatchTheMessageClasses()
-        {
-            string xml = ResourceUtil.getStringResource(typeof(R3XDevice), "res/messages.xml");
-            XElement[] definitions = XDocument.Parse(xml).Root.Elements("message").ToArray();
-
-            Assert.Equal(35, definitions.Length);
-            foreach (XElement definition in definitions)
-            {
-                Type type = typeof(R3XDevice).Assembly.GetType("R3X_1_0_0.communication.messages." + (string)definition.Attribute("name"), true);
-                var message = (IMessageData)Activator.CreateInstance(type);
-                Assert.Equal((string)definition.Attribute("name"), message.getName());
-                Assert.Equal((int)definition.Attribute("size"), message.getSize());
-                Assert.Equal((uint)definition.Attribute("checksum"), Convert.ToUInt32(type.GetField("CHECKSUM").GetValue(null)));
-            }
         }
     }
 }

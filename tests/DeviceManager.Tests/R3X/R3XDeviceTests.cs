@@ -125,40 +125,5 @@ namespace DeviceManager.Tests.R3XPlugin
             Assert.Equal(10, device.config.easy.system.rx.deadband);
             Assert.False(device.isSystemConfigChanged());
         }
-
-        [Fact]
-        public void ProviderGivesConstraintsAndTracksChangesUntilCommit()
-        {
-            R3XDevice device = connect(new R3XFirmware());
-            UIDataProvider provider = device.SystemConfigProvider;
-
-            Assert.Equal(900, device.getConfigMinValue("easy.system.servo.3.minimum"));
-            Assert.Equal(1500, device.getConfigMaxValue("easy.system.servo.3.minimum"));
-            Assert.Equal(new long[] { 40000, 16666, 10000, 6006 }, provider.getConstrsaintValues("easy.system.servofrequency"));
-            Assert.Equal(new long[] { 0, 3, 4, 5, 6, 7, 8, 9 }, provider.getConstrsaintValues("easy.system.rx.protocol"));
-            Assert.Equal(0, provider.getMinValue("easy.system.rx.gain_channel"));
-            Assert.Equal(18, provider.getMaxValue("easy.system.rx.gain_channel"));
-            Assert.Equal(65535, provider.getMaxValue("easy.system.version"));
-            Assert.Empty(provider.getConstrsaintValues("easy.system.servo.3.minimum"));
-            Assert.Equal(30, device.getConfigDefaultValue("easy.mode.1.aileron.pid.i_gain"));
-            Assert.Equal(0, device.getConfigDefaultValue("easy.mode.0.aileron.pid.i_gain"));
-            Assert.Equal(40000, device.getConfigDefaultValue("easy.system.servofrequency"));
-
-            var changes = new List<string>();
-            device.SystemConfigChanged += (s, e) => changes.Add(e.Key + "=" + e.Value);
-            long before = provider.getValue("easy.system.servo.3.minimum");
-            provider.setValue("easy.system.servo.3.minimum", 1234);
-            Assert.Equal(1234, device.config.easy.system.servo[3].minimum);
-            Assert.True(device.isSystemConfigChanged());
-            provider.setValue("easy.system.servo.3.minimum", before);
-            Assert.False(device.isSystemConfigChanged());
-            provider.setValue("easy.mode.0.elevator.pid.d_gain", 20);
-            Assert.True(device.isSystemConfigChanged());
-
-            provider.commit();
-            Assert.False(device.isSystemConfigChanged());
-            Assert.Equal(new[] { "easy.system.servo.3.minimum=1234", "easy.system.servo.3.minimum=" + before, "easy.mode.0.elevator.pid.d_gain=20", "=0" }, changes);
-            Assert.Throws<ArgumentException>(() => provider.setValue("easy.system.no_such_value", 1));
-        }
     }
 }

@@ -3,7 +3,6 @@ using DeviceManager.communication.connection;
 using DeviceManager.remotedesktop;
 using DeviceManager.remotedesktop.messages;
 using DeviceManager.Tests.Host;
-using DeviceManager.Tests.Transport;
 using Plugin.communication;
 using STHTransportServerControl;
 using System;
@@ -60,9 +59,41 @@ namespace DeviceManager.Tests.Remote
             Directory.Delete(appDir, true);
         }
 
+        /// <summary>A client logged in as user at the relay; controls takes it, to disconnect it at the end.</summary>
         private TransportServerControl loggedIn(string application, string description)
         {
-            return TransportServerTests.loggedIn(relay, controls, application, description);
+            TransportServerControl control = new TransportServerControl("127.0.0.1", relay.Port);
+            control.ControlData.Application = application;
+            control.ControlData.Description = description;
+            control.ControlData.UserName = "user";
+            control.ControlData.Password = "secret";
+            controls.Add(control);
+            BlockingCollection<ConnectionState> states = new BlockingCollection<ConnectionState>();
+            control.ConnectionChanged += (s, e) => states.Add(e.State);
+            control.connect();
+            ConnectionState state;
+            while ((state = take(states)) == ConnectionState.CONNECTING)
+            {
+            }
+            Assert.Equal(ConnectionState.CONNECTED, state);
+            return control;
+        }
+
+        /// <summary>The one client that the manager's application lists.</summary>
+        private static Client listed(TransportServerControl manager)
+        {
+            BlockingCollection<ClientList> lists = new BlockingCollection<ClientList>();
+            manager.ClientListReceived += (s, e) => lists.Add(e.ClientList);
+            manager.getClientList(manager.ControlData.Application, null);
+            KeyValuePair<string, Client> entry = Assert.Single(take(lists).Clients);
+            Assert.Equal(entry.Key, entry.Value.ID);
+            return entry.Value;
+        }
+
+        private static T take<T>(BlockingCollection<T> events)
+        {
+            Assert.True(events.TryTake(out T item, 10000));
+            return item;
         }
 
         /// <summary>Opens a channel from opener to the client targetID and gives it, open until the test ends.</summary>
@@ -76,7 +107,7 @@ namespace DeviceManager.Tests.Remote
                 done.Wait();
             };
             opener.connectChannel(targetID, channelName, Guid.NewGuid().ToString("N"));
-            return TransportServerTests.take(opened);
+            return take(opened);
         }
 
         /// <summary>Starts the desktop and connects to it as a remote client: as soon as the relay lists it, a channel.</summary>
@@ -93,7 +124,7 @@ namespace DeviceManager.Tests.Remote
                 BlockingCollection<ClientList> lists = new BlockingCollection<ClientList>();
                 client.ClientListReceived += (s, e) => lists.Add(e.ClientList);
                 client.getClientList(RemoteDesktop.APPLICATION, null);
-                target = TransportServerTests.take(lists).Clients.Values.SingleOrDefault();
+                target = take(lists).Clients.Values.SingleOrDefault();
             }
             Assert.Equal(ApplicationData.WindowName, target.Description);
             channel = open(client, target.ID, "desktop");
@@ -220,7 +251,7 @@ namespace DeviceManager.Tests.Remote
                 }
             };
             TransportServerControl manager = loggedIn("RemoteSTHDevice", "Device Manager");
-            var connection = new TransportserverConnection(open(manager, TransportServerTests.listed(manager).ID, "device"), "COM3");
+            var connection = new TransportserverConnection(open(manager, listed(manager).ID, "device"), "COM3");
             var detection = new DeviceDetection(ConnectionTests.DevicesIni);
 
             Assert.True(detection.search(connection));
