@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace DeviceManager.communication {
     /// <summary>
-    /// Polls the serial ports ("AUTO": the USB serial adapters; else the one port named) for a device
+    /// Polls the serial ports ("AUTO": all but those known not to be USB serial adapters; else the one port named) for a device
     /// and raises searchEvent, on its own thread, each time the state changes.
     /// With DEVICE_FOUND the open port is handed over in the SerialConnection; it is watched until it is closed or gone
     /// (the host closes one it does not take over), then the search goes on.
@@ -80,7 +80,9 @@ namespace DeviceManager.communication {
         }
 
         private void search() {
-            var candidates = SerialPort.GetPortNames().Where(name => comPort == "AUTO" ? COMPortInfo.getDetailedList().Any(p => p.Name == name && p.isUSB) : name == comPort);
+            // The port list is read once at start: a port plugged in since is unknown and probed too
+            var otherPorts = comPort == "AUTO" ? COMPortInfo.getDetailedList().Where(p => !p.isUSB).Select(p => p.Name).ToList() : null;
+            var candidates = SerialPort.GetPortNames().Where(name => otherPorts != null ? !otherPorts.Contains(name) : name == comPort);
             EventType state = EventType.COMPORT_NO_INTERFACE;
             SerialConnection interfaceConnection = null;
             foreach(string name in candidates) {
