@@ -107,6 +107,10 @@ namespace DeviceRecovery {
             prgAction.Value = progress;
           }));
         }
+        if(exitRecovery) {
+          running = false;
+          return;
+        }
         Dispatcher.BeginInvoke(new Action(() => {
           lblAction.Content = (string)FindResource("ACTION_SEARCH");
         }));

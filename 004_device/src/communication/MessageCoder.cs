@@ -33,8 +33,7 @@ namespace Plugin.communication
         [MethodImpl(MethodImplOptions.Synchronized)]
         public Message sendMessageAndReceive(byte messageID, byte[] data = null, bool retry = true)
         {
-            this.sendMessage(messageID, data);
-            return this.readMessage(retry);
+            return this.sendMessage(messageID, data) ? this.readMessage(retry) : null;
         }
 
         /// <summary>
@@ -145,8 +144,7 @@ namespace Plugin.communication
                     {
 
                     }
-                    this.sendMessage(lastSendMessageID, lastSendMessageData);
-                    return this.readMessage(false);
+                    return this.sendMessage(lastSendMessageID, lastSendMessageData) ? this.readMessage(false) : null;
                 }
                 else
                 {

@@ -30,12 +30,12 @@ namespace Plugin.communication
         public static string getString(byte[] buffer, int position, int size)
         {
             byte[] data = NumberConvert.getBuffer(buffer, position, size);
-            int stringEnd = 0;
+            int stringEnd = size;
             for (int i = 0; i < size; i++)
             {
-                stringEnd = i;
                 if (data[i] == 0x00)
                 {
+                    stringEnd = i;
                     break;
                 }
             }
@@ -53,12 +53,12 @@ namespace Plugin.communication
         public static string getStringUTF8(byte[] buffer, int position, int size)
         {
             byte[] data = NumberConvert.getBuffer(buffer, position, size);
-            int stringEnd = 0;
+            int stringEnd = size;
             for (int i = 0; i < size; i++)
             {
-                stringEnd = i;
                 if (data[i] == 0x00)
                 {
+                    stringEnd = i;
                     break;
                 }
             }
@@ -77,12 +77,12 @@ namespace Plugin.communication
         {
             string ret = "";
             byte[] data = NumberConvert.getBuffer(buffer, position, size);
-            int stringEnd = 0;
+            int stringEnd = size;
             for (int i = 0; i < size; i++)
             {
-                stringEnd = i;
                 if (data[i] == 0x00)
                 {
+                    stringEnd = i;
                     break;
                 }
                 else
@@ -240,6 +240,10 @@ namespace Plugin.communication
         /// <returns></returns>
         public static long getUInt32(byte[] buffer, int position)
         {
+            if (!NumberConvert.little_endian)
+            {
+                return Convert.ToUInt32(buffer[position].ToString("X2") + buffer[position + 1].ToString("X2") + buffer[position + 2].ToString("X2") + buffer[position + 3].ToString("X2"), 16);
+            }
             return Convert.ToUInt32(
                 buffer[position + 3].ToString("X2") +
                 buffer[position + 2].ToString("X2") +
@@ -273,6 +277,10 @@ namespace Plugin.communication
         /// <returns></returns>
         public static Int64 getInt32(byte[] buffer, int position)
         {
+            if (!NumberConvert.little_endian)
+            {
+                return Convert.ToInt32(buffer[position].ToString("X2") + buffer[position + 1].ToString("X2") + buffer[position + 2].ToString("X2") + buffer[position + 3].ToString("X2"), 16);
+            }
             return Convert.ToInt32(
                 buffer[position + 3].ToString("X2") +
                 buffer[position + 2].ToString("X2") +
@@ -446,6 +454,10 @@ namespace Plugin.communication
             buffer[1] = (byte)((cval & 0xFF00) >> 8);
             buffer[2] = (byte)((cval & 0xFF0000) >> 16);
             buffer[3] = (byte)((cval & 0xFF000000) >> 24);
+            if (!little_endian)
+            {
+                Array.Reverse(buffer);
+            }
             return buffer;
         }
 
@@ -478,6 +490,10 @@ namespace Plugin.communication
             buffer[1] = (byte)((cval & 0xFF00) >> 8);
             buffer[2] = (byte)((cval & 0xFF0000) >> 16);
             buffer[3] = (byte)((cval & 0xFF000000) >> 24);
+            if (!little_endian)
+            {
+                Array.Reverse(buffer);
+            }
             return buffer;
         }
 
