@@ -101,11 +101,11 @@ namespace R3X_Dispatcher.util
             }
             string[] v1S = v1.Split('.');
             string[] v2S = v2.Split('.');
-            for (int i = 0; i < v1S.Length; i++)
+            for (int i = 0; i < Math.Max(v1S.Length, v2S.Length); i++)
             {
                 
-                int v1i = System.Convert.ToInt32(v1S[i]);
-                int v2i = System.Convert.ToInt32(v2S[i]);
+                int v1i = i < v1S.Length ? System.Convert.ToInt32(v1S[i]) : 0;
+                int v2i = i < v2S.Length ? System.Convert.ToInt32(v2S[i]) : 0;
                 
                 if (v1i > v2i)
                 {

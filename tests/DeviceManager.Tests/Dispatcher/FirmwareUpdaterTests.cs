@@ -152,12 +152,14 @@ namespace DeviceManager.Tests.Dispatcher
         public void FirmwareInfoFileReadsTheDateAndTheLocalesChangelog()
         {
             string file = Path.Combine(dir, "firmware.info");
-            File.WriteAllText(file, "date: 14.03.2024, 10:30\ndeutsch: Fehler behoben\nenglish: Bugs fixed: GPS\n", Encoding.UTF8);
+            File.WriteAllText(file, "date: 14.03.2024, 10:30\ndeutsch: Fehler behoben\nenglish: Bugs fixed: GPS\nitaliano:\nespanol:Errores\n", Encoding.UTF8);
 
             FirmwareInfoFile info = new FirmwareInfoFile(file);
             Assert.Equal("14.03.2024, 10:30", info.get("date", "---"));
             Assert.Equal("Bugs fixed: GPS", info.get("english", "no info"));
             Assert.Equal("no info", info.get("francais", "no info"));
+            Assert.Equal("", info.get("italiano", "no info"));
+            Assert.Equal("Errores", info.get("espanol", "no info"));
             Assert.Equal("---", new FirmwareInfoFile(file + ".missing").get("date", "---"));
         }
     }

@@ -167,6 +167,12 @@ namespace R3X_Dispatcher.pages
 
         public void Close()
         {
+            R3XDevice.getInstance().ConnectionStateChanged -= OnConnectionStateChange;
+            if (DeviceDispatcher.DeviceManager != null)
+            {
+                DeviceDispatcher.DeviceManager.MainMenuSelection -= OnMainMenuSelection;
+                DeviceDispatcher.DeviceManager.removeMainMenuItem("device_restart");
+            }
             // Close Windows Status Line
             Window window = Window.GetWindow(this);
             if(window != null && window.TaskbarItemInfo != null)

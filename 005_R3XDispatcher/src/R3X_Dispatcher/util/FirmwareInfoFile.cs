@@ -21,8 +21,12 @@ namespace R3X_Dispatcher.util
 					if (index > 0)
 					{
 						string key = line.Substring(0, index);
-						string value = line.Substring(index + 2);
-						data.Add(key, value);
+						string value = line.Substring(index + 1);
+						if (value.StartsWith(" "))
+						{
+							value = value.Substring(1);
+						}
+						data[key] = value;
 					}
 				}
 			}
