@@ -104,6 +104,7 @@ namespace R3X_Dispatcher
 				catch (Exception ex)
 				{
 					ErrorLogger.write(ex, "Error handling device");
+					R3XDevice.dispose(true);
 				}
 			}
 			return null;
@@ -204,6 +205,7 @@ namespace R3X_Dispatcher
 			}
 			else
 			{
+				R3XDevice.dispose(true);
 				return null;
 			}
 		}

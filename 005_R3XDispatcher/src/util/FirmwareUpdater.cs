@@ -42,7 +42,7 @@ namespace R3X_Dispatcher.util
                 this.datasize = obj.datasize;
                 this.page = obj.page;
                 this.flags = obj.flags;
-                this.data = obj.data;
+                this.data = (byte[])obj.data.Clone();
             }
 
             public int getSize()
@@ -77,7 +77,7 @@ namespace R3X_Dispatcher.util
             {
                 if (page.Equals(obj.page) &&
                     flags.Equals(obj.flags) &&
-                    this.data.Equals(obj.data))
+                    this.data.SequenceEqual(obj.data))
                 {
                     return true;
                 }

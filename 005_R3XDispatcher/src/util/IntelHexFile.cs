@@ -10,7 +10,7 @@ namespace R3X_Dispatcher.util
         {
             bool adressReset = false;
 
-            StreamReader sr = new StreamReader(file);
+            using StreamReader sr = new StreamReader(file);
             string line = sr.ReadLine();
             while (line != null)
             {

@@ -61,6 +61,7 @@ namespace R3X_Dispatcher.communication
             return comDevice.ReadTimeout;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void close(Boolean closeport)
         {
             if (comDevice != null)

@@ -275,7 +275,9 @@ namespace R3X_Dispatcher.pages
                 }
                 for (int i = 0; i < partsX.Count(); i++)
                 {
-                    int c = Convert.ToInt32(partsY[i]).CompareTo(Convert.ToInt32(partsX[i]));
+                    int.TryParse(partsY[i], out int numberY);
+                    int.TryParse(partsX[i], out int numberX);
+                    int c = numberY.CompareTo(numberX);
                     if (c != 0)
                     {
                         return c;

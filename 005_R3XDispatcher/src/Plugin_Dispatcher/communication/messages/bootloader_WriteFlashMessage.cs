@@ -29,7 +29,7 @@ namespace R3X_Dispatcher.communication.messages
         {
             page = obj.page;
             flags = obj.flags;
-            data = obj.data;
+            data = (byte[])obj.data.Clone();
         }
 
         public static int getSize()
