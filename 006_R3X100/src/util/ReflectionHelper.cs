@@ -162,6 +162,8 @@ namespace R3X_1_0_0.util
                             searchResult.Field.SetValue(searchResult.Instance, val);
                             result.ResultType = ReflectionType.FIELD;
                         }
+                        else
+                            result.ResultCode = ReflectionResultCode.ERROR_SET_VALUE;
                     }
                     else
                     {
@@ -180,6 +182,8 @@ namespace R3X_1_0_0.util
                                 searchResult.Property.SetValue(searchResult.Instance, val, BindingFlags.Default, null, null, null);
                                 result.ResultType = ReflectionType.PROPERTY;
                             }
+                            else
+                                result.ResultCode = ReflectionResultCode.ERROR_SET_VALUE;
                         }
                         else
                         {
@@ -197,6 +201,8 @@ namespace R3X_1_0_0.util
                                     arr[searchResult.ArrayIndex] = (long)value;
                                     result.ResultType = ReflectionType.ARRAY;
                                 }
+                                else
+                                    result.ResultCode = ReflectionResultCode.ERROR_SET_VALUE;
                             }
                             else
                             {
@@ -224,13 +230,15 @@ namespace R3X_1_0_0.util
         {
             long? result = null;
 
-            var reflectionField = getField(attribute, config);
+            var searchResult = search(config, attribute);
 
-            if (reflectionField != null)
+            if (searchResult != null)
             {
-                if (reflectionField.field != null)
+                if (searchResult.Field != null || searchResult.Property != null || searchResult.ArrayIndex >= 0)
                 {
-                    var val = reflectionField.field.GetValue(reflectionField.instance);
+                    var val = searchResult.Field != null ? searchResult.Field.GetValue(searchResult.Instance)
+                        : searchResult.Property != null ? searchResult.Property.GetValue(searchResult.Instance, null)
+                        : ((System.Array)searchResult.Instance).GetValue(searchResult.ArrayIndex);
                     if (val is int) result = (int)val;
                     else if (val is long) result = (long)val;
                 }
@@ -357,7 +365,7 @@ namespace R3X_1_0_0.util
                                 lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                             }
                         }
-                        else
+                        else if (val != null)
                         {
                             for (int i = 0; i < val.Length; i++)
                             {
@@ -368,7 +376,7 @@ namespace R3X_1_0_0.util
                     }
                     else if (t.IsClass)
                     {
-                        if (t.FullName != "System.String")
+                        if (t.FullName != "System.String" && f.GetValue(ana) != null)
                         {
                             lvis = lvis.Concat(analyseObject(f.GetValue(ana), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
                         }
@@ -396,7 +404,7 @@ namespace R3X_1_0_0.util
                 }
             }
 
-            PropertyInfo[] myProps = myType.GetProperties();
+            PropertyInfo[] myProps = myType.GetProperties().Where(p => p.GetIndexParameters().Length == 0).ToArray();
             foreach (var f in myProps)
             {
                 var t = f.PropertyType;
@@ -436,7 +444,7 @@ namespace R3X_1_0_0.util
                             lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                         }
                     }
-                    else
+                    else if (val != null)
                     {
                         for (int i = 0; i < val.Length; i++)
                         {
@@ -447,7 +455,7 @@ namespace R3X_1_0_0.util
                 }
                 else if (t.IsClass)
                 {
-                    if (t.FullName != "System.String")
+                    if (t.FullName != "System.String" && f.GetValue(ana, null) != null)
                     {
                         lvis = lvis.Concat(analyseObject(f.GetValue(ana, null), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
                     }

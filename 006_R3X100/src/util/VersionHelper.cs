@@ -123,10 +123,10 @@ namespace R3X_1_0_0.util
             var v1v = v1.Split('.');
             var v2v = v2.Split('.');
 
-            for (int i = 0; i < v1v.Length; i++)
+            for (int i = 0; i < Math.Max(v1v.Length, v2v.Length); i++)
             {
-                var i1 = Convert.ToInt32(v1v[i]);
-                var i2 = Convert.ToInt32(v2v[i]);
+                var i1 = i < v1v.Length ? Convert.ToInt32(v1v[i]) : 0;
+                var i2 = i < v2v.Length ? Convert.ToInt32(v2v[i]) : 0;
                 if (i1 > i2) return 1;
                 else
                 if (i1 < i2) return -1;

@@ -3,6 +3,7 @@ using R3X_1_0_0.communication;
 using R3X_1_0_0.communication.messages;
 using R3X_1_0_0.util;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -68,6 +69,31 @@ namespace DeviceManager.Tests.R3XPlugin
             Assert.Equal(new[] { "system.rx.deadband" }, helper.missingKeys);
             Assert.Equal(new[] { "system.rx.deadband_curve" }, helper.errorKeysSetValue);
             Assert.Empty(helper.errorKeysSetMissingDefault);
+        }
+
+        private class Values
+        {
+            public int[] servo = { 1100, 1900 };
+            public int[] unused = null;
+            public Values next = null;
+            public List<int> list = new List<int> { 7 };
+            public short small = 1;
+            public long Mode { get; set; } = 3;
+        }
+
+        [Fact]
+        public void EveryNameAnalyseGivesReadsBackItsValueAndAWrongTypeIsNoSuccess()
+        {
+            var values = new Values();
+            var named = ReflectionHelper.analyse(values);
+
+            Assert.Equal(1900, named["servo.1"]);
+            Assert.Equal(3, named["Mode"]);
+            foreach (var value in named)
+                Assert.Equal(value.Value, ReflectionHelper.getAttribute(value.Key, values));
+            Assert.True(ReflectionHelper.setAttribute(values, "servo.0", 1000).Success);
+            Assert.Equal(1000, ReflectionHelper.getAttribute("servo.0", values));
+            Assert.False(ReflectionHelper.setAttribute(values, "small", 2).Success);
         }
     }
 }

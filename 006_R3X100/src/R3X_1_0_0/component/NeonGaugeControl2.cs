@@ -161,7 +161,7 @@ namespace R3X_1_0_0.component
 		
 		// --------------------------------------------------
 
-		const double StartAngle = 205.0;
+		const double StartAngle = 145.0;
 		const double SweepAngle = 250.0;
 
 		// --------------------------------------------------
@@ -543,6 +543,13 @@ namespace R3X_1_0_0.component
 
 			dc.DrawLine(
 				new Pen(
+					accent_brush,
+					4 * scale ),
+				hub,
+				tip );
+
+			dc.DrawLine(
+				new Pen(
 					new SolidColorBrush(
 						Color.FromArgb(
 							210,
@@ -550,13 +557,6 @@ namespace R3X_1_0_0.component
 							250,
 							255 ) ),
 					2.2 * scale ),
-				hub,
-				tip );
-
-			dc.DrawLine(
-				new Pen(
-					accent_brush,
-					4 * scale ),
 				hub,
 				tip );
 

@@ -20,7 +20,7 @@ namespace R3X_1_0_0.util
                     if (split > 0)
                     {
                         string key = line.Substring(0, split);
-                        string value = line.Substring(split + 2);
+                        string value = line.Substring(Math.Min(split + 2, line.Length));
 
                         data.Add(key, value);
                     }
