@@ -44,7 +44,7 @@ namespace R3X_1_0_0.pages
 
         private void OnTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            this.btnOk.IsEnabled = this.filenameInput.Text.Length > 0;
+            this.btnOk.IsEnabled = this.filenameInput.Text.Length > 0 && this.filenameInput.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) < 0;
         }
 
         private void OnPreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)

@@ -58,7 +58,7 @@ namespace R3X_1_0_0.util
 
                 if (regex.IsMatch(res))
                 {
-                    res = res.Remove(4, 1);
+                    res = Regex.Replace(res, @"^mode\d+", "mode");
                     if (res.StartsWith("mode.stear."))
                     {
                         res = "mode." + res.Substring("mode.stear.".Length);

@@ -106,7 +106,7 @@ namespace R3X_1_0_0.communication.messages {
 			offset = obj.offset;
 			total_size = obj.total_size;
 			count = obj.count;
-			data = obj.data;
+			data = (byte[])obj.data.Clone();
 		}
 
 		//Initialisation from buffer without length checks => to get position,length and checksum

@@ -46,7 +46,7 @@ namespace R3X_1_0_0.util
             // remove Version from Config
             values.Remove("system.version");
             
-            ZipOutputStream output = new ZipOutputStream(File.Create(filename));
+            using ZipOutputStream output = new ZipOutputStream(File.Create(filename));
             output.UseZip64 = UseZip64.Off;
             var config_entry = new ZipEntry("Configuration.txt");
             config_entry.DateTime = DateTime.Now;
@@ -94,7 +94,7 @@ namespace R3X_1_0_0.util
         {
             EasyConfiguration result = null;
 
-            ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
+            using ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
             ZipEntry entry;
 
             string config = null;
@@ -208,7 +208,7 @@ namespace R3X_1_0_0.util
         {
             string comment = "";
 
-            ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
+            using ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
             ZipEntry entry;
 
             while ((entry = input.GetNextEntry()) != null)
@@ -282,7 +282,7 @@ namespace R3X_1_0_0.util
         {
             AdditionalInfo result = new AdditionalInfo();
 
-            ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
+            using ZipInputStream input = new ZipInputStream(File.OpenRead(filename));
             ZipEntry entry;
 
             byte[] pic = null;

@@ -113,6 +113,7 @@ namespace R3X_1_0_0.communication
                 {
                 }
 
+                comDevice.RequestClose -= OnRequestCloseConnection;
                 comDevice = null;
                 if (connection_state_changed != null)
                     connection_state_changed(this, EventArgs.Empty);
@@ -184,7 +185,10 @@ namespace R3X_1_0_0.communication
                     StatusDataAvailable(this, EventArgs.Empty);
             }
             else if (message != null)
+            {
+                setTimeout(savedTimeout);
                 throw new Exception("Statusmessage version don't fits plugin version");
+            }
 
             setTimeout(savedTimeout);
         }
@@ -239,7 +243,11 @@ namespace R3X_1_0_0.communication
                             // jetzt muessen die daten noch an den Provider uebergeben werden
                             SystemConfigProvider.commit();                            
                         }
+                        else
+                            throw new Exception("Device communication version mismatch");
                     }
+                    else
+                        throw new Exception("Device communication version mismatch");
                 }
                 catch (Exception e)
                 {

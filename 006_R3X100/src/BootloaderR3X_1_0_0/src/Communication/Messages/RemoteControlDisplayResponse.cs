@@ -119,7 +119,7 @@ namespace R3X_1_0_0.communication.messages
         /// </param>
         public void fromObject(RemoteControlDisplayResponse obj) {
             page = obj.page;
-            data = obj.data;
+            data = (byte[])obj.data.Clone();
         }
         /// <summary>
         /// Function to copy from byte buffer. It reads the exact message size

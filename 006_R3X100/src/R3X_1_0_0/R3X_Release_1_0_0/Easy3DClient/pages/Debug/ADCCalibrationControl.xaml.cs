@@ -21,13 +21,18 @@ namespace R3X_1_0_0.component
         public ADCCalibrationControl()
         {
             InitializeComponent();
-            DeviceInterface.Device.StatusDataAvailable += OnStatusDataAvailable;
 
             Loaded += OnLoaded;
+            Unloaded += (sender, e) =>
+            {
+                if (DeviceInterface.Device != null)
+                    DeviceInterface.Device.StatusDataAvailable -= OnStatusDataAvailable;
+            };
         }
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
+            DeviceInterface.Device.StatusDataAvailable += OnStatusDataAvailable;
             STHControls.util.UITool.isInDesigner(this);
         }
 

@@ -116,7 +116,7 @@ namespace R3X_1_0_0.pages.debug
                 {
                     for (int i = 0; i < width; i++)
                     {
-                        int off = (i * 3) + (f * width * 3);
+                        int off = (i * 3) + (f * remoteDisplayImage.BackBufferStride);
 
                         ushort data = (ushort)(imagedata[index++] << 8 | imagedata[index++]);
 
