@@ -22,7 +22,7 @@ namespace R3X_1_0_0.util
                         string key = line.Substring(0, split);
                         string value = line.Substring(Math.Min(split + 2, line.Length));
 
-                        data.Add(key, value);
+                        data[key] = value;
                     }
                 }
             }
