@@ -138,7 +138,7 @@ namespace OnlineUpdate
                             news.Add(currentEntry);
                         }
                         currentEntry = new NewsEntry();
-                        currentEntry.Title = line.Substring("_ENTRY_:".Length + 12 + 1);
+                        currentEntry.Title = line.Substring(Math.Min(line.Length, "_ENTRY_:".Length + 12 + 1));
                         currentEntry.Date = Convert.ToInt64(line.Substring("_ENTRY_:".Length, 12));
                         currentEntry.Text = "";
                     }

@@ -284,6 +284,7 @@ namespace OnlineUpdate
                     serverresults.Add(server, sres);
                     if (sres.NewInstallerNeeded)
                     {
+                        this.UpdateRunning = false;
                         return UpdateResult.NEW_INSTALLER_NEEDED;
                     }
                 }
