@@ -100,7 +100,7 @@ namespace OnlineUpdate
             long time = -1;
             if (File.Exists(filename))
             {
-                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
+                using FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs, System.Text.Encoding.UTF8);
 
                 String line = "";
@@ -125,7 +125,7 @@ namespace OnlineUpdate
             List<NewsEntry> news = new List<NewsEntry>();
             if (File.Exists(filename))
             {
-                FileStream fs = new FileStream(filename,FileMode.Open,FileAccess.Read);
+                using FileStream fs = new FileStream(filename,FileMode.Open,FileAccess.Read);
                 StreamReader sr = new StreamReader(fs,System.Text.Encoding.UTF8);
 
                 NewsEntry currentEntry = null;

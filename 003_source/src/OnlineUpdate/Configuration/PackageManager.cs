@@ -214,7 +214,7 @@ namespace OnlineUpdate
             this.setInstalledPackageTimestamps(state);
 
             // write update log
-            StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
+            using StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
             log.WriteLine("-" + packageName + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
             log.Flush();
             log.Close();

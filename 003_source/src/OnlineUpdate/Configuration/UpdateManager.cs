@@ -630,7 +630,7 @@ namespace OnlineUpdate
             packageManager.setInstalledPackageTimestamps(packageStamps);
 
             // write update log
-            StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
+            using StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
             log.WriteLine("+" + package + "_" + timestamp.ToString());
             log.Flush();
             log.Close();

@@ -43,6 +43,9 @@ namespace OnlineUpdate.configuration
 
         private void add(PackageDefinition def)
         {
+            PackageDefinition old, mapped;
+            if (PackagesByPackageName.TryGetValue(def.PackageName, out old) && PackagesByDeviceName.TryGetValue(old.DeviceName, out mapped) && mapped == old)
+                PackagesByDeviceName.Remove(old.DeviceName);
             PackagesByPackageName[def.PackageName] = def;
             if (!String.IsNullOrEmpty(def.DeviceName))
                 PackagesByDeviceName[def.DeviceName] = def;
