@@ -82,7 +82,8 @@ namespace DeviceManager.util {
         }
       }
       finally {
-        AppDomain.CurrentDomain.AssemblyResolve -= assemblyResolveHandler;
+        // a loaded plugin resolves its embedded dependencies lazily, so the resolver stays while any plugin lives
+        if (plugins.Count == 0) AppDomain.CurrentDomain.AssemblyResolve -= assemblyResolveHandler;
       }
 
       return plugins;

@@ -17,9 +17,13 @@ namespace DeviceManager.util {
 
         ICollection<Assembly> assemblies = new List<Assembly>(dllFileNames.Length);
         foreach (string dllFile in dllFileNames) {
-          AssemblyName an = AssemblyName.GetAssemblyName(dllFile);
-          Assembly assembly = Assembly.Load(an);
-          assemblies.Add(assembly);
+          try {
+            AssemblyName an = AssemblyName.GetAssemblyName(dllFile);
+            Assembly assembly = Assembly.Load(an);
+            assemblies.Add(assembly);
+          }
+          catch (Exception) {
+          }
         }
 
         Type pluginType = typeof(IPluginTool);

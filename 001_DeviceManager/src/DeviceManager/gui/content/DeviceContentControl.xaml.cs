@@ -1907,7 +1907,8 @@ namespace DeviceManager.gui.content
             {
                 bool deviceFound = await System.Threading.Tasks.Task.Run(() =>
                 {
-                    System.Threading.Thread.CurrentThread.Name = "DeviceConnection TCP";
+                    if (System.Threading.Thread.CurrentThread.Name == null)
+                        System.Threading.Thread.CurrentThread.Name = "DeviceConnection TCP";
 
                     if (this.finder != null)
                     {
