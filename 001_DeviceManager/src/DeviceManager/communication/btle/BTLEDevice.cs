@@ -259,8 +259,8 @@ namespace DeviceManager.communication.btle
             }
             catch { }
 
-            if (status == GattCommunicationStatus.Unreachable)
-            {//Characteristic is nicht zu erreichen, wir trennen die Verbindung
+            if (status != GattCommunicationStatus.Success)
+            {//Characteristic is nicht zu erreichen oder lehnt die Benachrichtigung ab, wir trennen die Verbindung
                 disconnectBTLE();
                 return BTLEResult.ERROR;
             }

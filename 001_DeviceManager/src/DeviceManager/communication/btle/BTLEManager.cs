@@ -23,6 +23,9 @@ namespace DeviceManager.communication.btle {
         private static extern IntPtr BluetoothFindFirstRadio(ref BLUETOOTH_FIND_RADIO_PARAM pbtfrp,
                                                              out IntPtr phRadio);
 
+        [DllImport("irprops.cpl", SetLastError = true)]
+        private static extern bool BluetoothFindRadioClose(IntPtr hFind);
+
 
 
 
@@ -102,7 +105,7 @@ namespace DeviceManager.communication.btle {
 
                 // Close handles
                 CloseHandle(radio_handle);
-                CloseHandle(first);
+                BluetoothFindRadioClose(first);
             }
             catch {
 

@@ -11,9 +11,11 @@ namespace DeviceManager.communication.connection {
         private IConnection connection;
         private StreamWriter logwriter;
         private int receiveCount;
+        private MessageCoder messageCoder;
 
         public LoggingConnection(IConnection connection) {
             this.connection = connection;
+            messageCoder = new MessageCoder(this); // the messages' bytes pass readByte/writeBytes below and are logged
 
             var logFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Device Manager\\Logfiles\\");
             Directory.CreateDirectory(logFilesPath);
@@ -67,7 +69,7 @@ namespace DeviceManager.communication.connection {
             logwriter.WriteLine();
             logwriter.WriteLine("Reading message");
             logwriter.Flush();
-            return connection.readMessage(retry);
+            return messageCoder.readMessage(retry);
         }
 
 
@@ -76,7 +78,7 @@ namespace DeviceManager.communication.connection {
             logwriter.WriteLine();
             logwriter.WriteLine("Sending message: " + messageID);
             logwriter.Flush();
-            return connection.sendMessage(messageID, data);
+            return messageCoder.sendMessage(messageID, data);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]

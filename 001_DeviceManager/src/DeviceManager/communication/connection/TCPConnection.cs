@@ -54,6 +54,11 @@ namespace DeviceManager.communication.connection {
                     // Get result
                     connection.EndConnect(result);
                 }
+                catch {
+                    // Refused or failed: release the socket
+                    this.connection.Close();
+                    throw;
+                }
                 finally {
                     waitHandle.Close();
                 }

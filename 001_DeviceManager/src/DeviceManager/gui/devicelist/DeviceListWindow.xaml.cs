@@ -408,6 +408,15 @@ namespace DeviceManager.devicelist
             checkTimer.Interval = new TimeSpan(0, 0, 1);
             checkTimer.Start();
 
+            // Once closed, let go of the owner's events and stop the timers
+            Closed += (sender, e) =>
+            {
+                owner.LocationChanged -= OnActivated;
+                owner.SizeChanged -= OnActivated;
+                checkTimer.Stop();
+                disposeTransportserver();
+            };
+
             // Setup BTLE
             btleAvailable = true;
             btleFiltered = !(regkey.GetValue("FilterBTLE", "false").ToString() == "true");

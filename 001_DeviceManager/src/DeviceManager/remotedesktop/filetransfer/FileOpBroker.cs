@@ -38,6 +38,7 @@ namespace DeviceManager.remotedesktop.filetransfer {
                 if(!OnlineUpdate.util.FileUtil.hasWritePermission(Path.GetDirectoryName(exe)))
                     proc.StartInfo.Verb = "runas";
                 proc.Start();
+                proc.Dispose(); // the broker runs on, only its handle is let go
                 broker.waitForConnection();
             } catch {
                 broker.Dispose();

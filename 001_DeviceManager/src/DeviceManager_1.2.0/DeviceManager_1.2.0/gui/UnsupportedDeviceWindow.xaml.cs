@@ -133,8 +133,11 @@ namespace DeviceManager.gui
                 OnlineUpdate.UpdateManager manager = new OnlineUpdate.UpdateManager(contentControl.getData()["app_dir"], contentControl.getData()["locale"]);
                 manager.startUpdater("-startupdate"+instanceParam);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // the updater did not start: say so and keep the Device Manager open
+                new STHControls.dialog.MessageWindow { IconType = STHControls.dialog.MessageWindow.Icon.ERROR, Owner = this, Text = ex.Message, Title = this.contentControl.getMainWindow().Title }.ShowDialog();
+                return;
             }
             this.Close();
             Dispatcher.BeginInvoke(new Action(() =>
