@@ -21,13 +21,14 @@ namespace DeviceManager.Tests.R3XPlugin
         public void InfoFileWithAnEmptyValueStillLoads()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "date: 14.03.2024, 10:30\nnote:\nenglish: Bugs fixed\n", Encoding.UTF8);
+            File.WriteAllText(file, "date: 14.03.2024, 10:30\nnote:\nbuild:7\nenglish: Bugs fixed\n", Encoding.UTF8);
 
             FirmwareInfoFile info = new FirmwareInfoFile(file);
             File.Delete(file);
 
             Assert.Equal("14.03.2024, 10:30", info.get("date", "---"));
             Assert.Equal("", info.get("note", "---"));
+            Assert.Equal("7", info.get("build", "---"));
             Assert.Equal("Bugs fixed", info.get("english", "no info"));
         }
     }

@@ -20,7 +20,9 @@ namespace R3X_1_0_0.util
                     if (split > 0)
                     {
                         string key = line.Substring(0, split);
-                        string value = line.Substring(Math.Min(split + 2, line.Length));
+                        string value = line.Substring(split + 1);
+                        if (value.StartsWith(" "))
+                            value = value.Substring(1);
 
                         data[key] = value;
                     }
