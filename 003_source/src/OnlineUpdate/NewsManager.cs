@@ -20,7 +20,7 @@ namespace OnlineUpdate
 
     public class NewsManager
     {
-        public static String[] LANGUAGES = { "deutsch", "english" };
+        public static String[] LANGUAGES = { ApplicationDefaults.LOCALE_DEUTSCH, ApplicationDefaults.LOCALE_ENGLISH };
 
         private RegistryKey regkey;
         private string appDir;

@@ -49,7 +49,7 @@ namespace OnlineUpdate
         {
             UpdateConfigurationFile uc = new UpdateConfigurationFile(appDir);
             packages = new PackageDefinitionFile();
-            String filename = Path.Combine(appDir, "Packages.ini");
+            String filename = Path.Combine(appDir, ApplicationDefaults.PACKAGE_INIFILE);
             if (File.Exists(filename))
             {
                 packages.load(filename, locale);
@@ -58,7 +58,7 @@ namespace OnlineUpdate
             // server specific packages
             for (int i = 1; i < uc.UpdateServerList.Count; i++)
             {
-                filename = Path.Combine(appDir, "Packages.*.ini".Replace("*", uc.UpdateServerList[i].Name));
+                filename = Path.Combine(appDir, ApplicationDefaults.PACKAGE_ADDITIONAL_INIFILE.Replace("*", uc.UpdateServerList[i].Name));
                 if (File.Exists(filename))
                 {
                     PackageDefinitionFile tmp = new PackageDefinitionFile();
@@ -69,9 +69,9 @@ namespace OnlineUpdate
 
 
             selection = new IniFile();
-            if (File.Exists(Path.Combine(appDir, "Packages.selection")))
+            if (File.Exists(Path.Combine(appDir, ApplicationDefaults.PACKAGE_SELECTIONFILE)))
             {
-                selection.load(Path.Combine(appDir, "Packages.selection"));
+                selection.load(Path.Combine(appDir, ApplicationDefaults.PACKAGE_SELECTIONFILE));
             }
         }
 
@@ -119,7 +119,7 @@ namespace OnlineUpdate
                 sec.setBool(key, packages[key]);
             }
 
-            selection.save(Path.Combine(appDir, "Packages.selection"));
+            selection.save(Path.Combine(appDir, ApplicationDefaults.PACKAGE_SELECTIONFILE));
         }
 
         public void addPackageSelection(string package)
@@ -128,7 +128,7 @@ namespace OnlineUpdate
             if (sec == null)
                 sec = selection.addSection("packages");
             sec.setBool(package, true);
-            selection.save(Path.Combine(appDir, "Packages.selection"));
+            selection.save(Path.Combine(appDir, ApplicationDefaults.PACKAGE_SELECTIONFILE));
         }
 
         public List<String> getSelectedPackages()
@@ -164,7 +164,7 @@ namespace OnlineUpdate
         public Dictionary<string, long> getInstalledPackageTimestamps()
         {
             Dictionary<string, long> packageStamps = new Dictionary<string, long>();
-            String statefile = Path.Combine(appDir, "Packages.state");
+            String statefile = Path.Combine(appDir, ApplicationDefaults.PACKAGE_STATEFILE);
             if (File.Exists(statefile))
             {
                 // read state
@@ -191,7 +191,7 @@ namespace OnlineUpdate
             {
                 sec.setString(entry.Key, entry.Value.ToString());
             }
-            String statefile = Path.Combine(appDir, "Packages.state");
+            String statefile = Path.Combine(appDir, ApplicationDefaults.PACKAGE_STATEFILE);
             state.save(statefile);
 
 
@@ -214,7 +214,7 @@ namespace OnlineUpdate
             this.setInstalledPackageTimestamps(state);
 
             // write update log
-            using StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
+            using StreamWriter log = File.AppendText(Path.Combine(appDir, ApplicationDefaults.PACKAGE_LOGFILE));
             log.WriteLine("-" + packageName + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
             log.Flush();
             log.Close();

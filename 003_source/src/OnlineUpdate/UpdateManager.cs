@@ -227,13 +227,13 @@ namespace OnlineUpdate
 
         public Boolean checkIniFileChanged()
         {
-            long installed = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, "OnlineUpdate.ini")));
+            long installed = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE)));
 
             long installedPackageIni = 0;
             Dictionary<String, long> packageStamps = packageManager.getInstalledPackageTimestamps();
-            if (packageStamps.ContainsKey("OnlineUpdate.ini"))
+            if (packageStamps.ContainsKey(ApplicationDefaults.ONLINEUPDATE_INIFILE))
             {
-                installedPackageIni = packageStamps["OnlineUpdate.ini"];
+                installedPackageIni = packageStamps[ApplicationDefaults.ONLINEUPDATE_INIFILE];
             }
 
             return (installed != installedPackageIni);
@@ -253,7 +253,7 @@ namespace OnlineUpdate
                     // prepare new ini file state 
                     // so all packages will be redownloaded to ensure complete replacement
                     Dictionary<String, long> packageStamps = new Dictionary<string, long>();
-                    packageStamps["OnlineUpdate.ini"] = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, "OnlineUpdate.ini")));
+                    packageStamps[ApplicationDefaults.ONLINEUPDATE_INIFILE] = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE)));
                     packageManager.setInstalledPackageTimestamps(packageStamps);
 
                     // delete old news
@@ -630,7 +630,7 @@ namespace OnlineUpdate
             packageManager.setInstalledPackageTimestamps(packageStamps);
 
             // write update log
-            using StreamWriter log = File.AppendText(Path.Combine(appDir, "Packages.log"));
+            using StreamWriter log = File.AppendText(Path.Combine(appDir, ApplicationDefaults.PACKAGE_LOGFILE));
             log.WriteLine("+" + package + "_" + timestamp.ToString());
             log.Flush();
             log.Close();
