@@ -227,7 +227,7 @@ namespace OnlineUpdate
 
         public Boolean checkIniFileChanged()
         {
-            long installed = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE)));
+            long installed = OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE));
 
             long installedPackageIni = 0;
             Dictionary<String, long> packageStamps = packageManager.getInstalledPackageTimestamps();
@@ -253,7 +253,7 @@ namespace OnlineUpdate
                     // prepare new ini file state 
                     // so all packages will be redownloaded to ensure complete replacement
                     Dictionary<String, long> packageStamps = new Dictionary<string, long>();
-                    packageStamps[ApplicationDefaults.ONLINEUPDATE_INIFILE] = Convert.ToInt64(OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE)));
+                    packageStamps[ApplicationDefaults.ONLINEUPDATE_INIFILE] = OnlineUpdate.util.FileUtil.fileToMD5Long(Path.Combine(appDir, ApplicationDefaults.ONLINEUPDATE_INIFILE));
                     packageManager.setInstalledPackageTimestamps(packageStamps);
 
                     // delete old news
@@ -663,14 +663,12 @@ namespace OnlineUpdate
 
         private NameValueCollection getHTTPInfoAttributes(String os)
         {
-            NameValueCollection tmp = new NameValueCollection() {
+            return new NameValueCollection() {
 				{ "client_os",   os }, 
 				{ "client_type", this.osProductName },
 				{ "client_name", Environment.MachineName },
 				{ "username", this.userName }
 			};
-
-            return tmp;
         }
 
         public bool CancelUpdate { get; set; }

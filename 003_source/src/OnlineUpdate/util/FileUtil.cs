@@ -27,8 +27,7 @@ namespace OnlineUpdate.util
                     using (var stream = File.OpenRead(filename))
                     {
                         byte[] b = md5.ComputeHash(stream);
-                        string s = BitConverter.ToString(b).Replace("-", "").ToLowerInvariant();
-                        return s;
+                        return BitConverter.ToString(b).Replace("-", "").ToLowerInvariant();
                     }
                 }
             }
