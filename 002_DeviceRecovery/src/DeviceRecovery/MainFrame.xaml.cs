@@ -32,8 +32,8 @@ namespace DeviceRecovery {
 
     void OnLoaded(object sender, RoutedEventArgs e) {
       Window.GetWindow(this).Closed += OnClosed;
-      Thread z = new Thread(sendRecoveryThread);
-      z.Start();
+      Thread recoveryThread = new Thread(sendRecoveryThread);
+      recoveryThread.Start();
     }
 
     void OnClosed(object sender, System.EventArgs e) {

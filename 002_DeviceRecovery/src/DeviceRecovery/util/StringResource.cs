@@ -11,8 +11,8 @@ namespace DeviceRecovery.util {
 
     public static void load(String language) {
       strings.Clear();
-      string dicto = ResourceManager.getStringResource("res/lang/" + language + ".xml");
-      using(XmlReader reader = XmlReader.Create(new StringReader(dicto))) {
+      string xml = ResourceManager.getStringResource("res/lang/" + language + ".xml");
+      using(XmlReader reader = XmlReader.Create(new StringReader(xml))) {
         String name = "";
         while(reader.Read()) {
           switch(reader.NodeType) {
