@@ -177,8 +177,8 @@ namespace DeviceRecovery {
       try {
         comm.writeBytes(Encoding.ASCII.GetBytes("v"));
         while(buf.Count < 100) {
-          int b = comm.readByte();
-          buf.Add((byte)b);
+          byte b = comm.readByte();
+          buf.Add(b);
           comm.ReadTimeout = 50;
         }
       } catch {
