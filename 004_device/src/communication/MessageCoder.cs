@@ -122,7 +122,6 @@ namespace Plugin.communication
                 if (retVal.data != null) { ocrc.update(retVal.data); }
                 if (ocrc.getCRC() != crc)
                 {
-                    byte mycrc = ocrc.getCRC();
                     throw new Exception("Error reading message: crc failed!");
                 }
 
