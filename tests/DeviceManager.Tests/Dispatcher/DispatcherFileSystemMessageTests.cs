@@ -1,5 +1,4 @@
 using DeviceManager.Tests.Fakes;
-using DrabeVex.communication.messages;
 using Plugin.communication;
 using R3X_Dispatcher.communication;
 using R3X_Dispatcher.communication.messages;

@@ -1,7 +1,6 @@
 using Plugin.communication;
 using R3X_Dispatcher.communication;
 using R3X_Dispatcher.communication.messages;
-using DrabeVex.communication.messages;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

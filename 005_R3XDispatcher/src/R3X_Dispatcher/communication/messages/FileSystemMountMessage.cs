@@ -3,7 +3,7 @@ using Plugin;
 using Plugin.communication;
 using System.Collections.Generic;
 
-namespace DrabeVex.communication.messages {
+namespace R3X_Dispatcher.communication.messages {
     public class FileSystemMountMessage
     {
         public const int SIZE = 1;
