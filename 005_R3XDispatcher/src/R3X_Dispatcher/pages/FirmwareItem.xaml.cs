@@ -15,7 +15,7 @@ namespace R3X_Dispatcher.pages
         public event EventHandler Clicked;
         public event EventHandler SelectionChanged;
 
-        private SolidColorBrush opaqueBrush = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
+        private SolidColorBrush transparentBrush = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
         private SolidColorBrush highlightedBrush = new SolidColorBrush(Color.FromArgb(40, 176, 212, 243));
         private SolidColorBrush borderBrush = new SolidColorBrush(Color.FromArgb(100, 160, 180, 227));
 
@@ -75,8 +75,8 @@ namespace R3X_Dispatcher.pages
             set
             {
                 selected = value;
-                content.Background = (value ? highlightedBrush : opaqueBrush);
-                border.BorderBrush = (value ? borderBrush : opaqueBrush);
+                content.Background = (value ? highlightedBrush : transparentBrush);
+                border.BorderBrush = (value ? borderBrush : transparentBrush);
                 install.Visibility = (value ? Visibility.Visible : Visibility.Collapsed); 
                 Grid.SetColumnSpan(changelog, (value ? 1 : 2));
             }
@@ -90,8 +90,8 @@ namespace R3X_Dispatcher.pages
 
         private void OnMouseLeave(object sender, MouseEventArgs e)
         {
-            content.Background = (Selected ? highlightedBrush : opaqueBrush);
-            border.BorderBrush = (Selected ? borderBrush : opaqueBrush);
+            content.Background = (Selected ? highlightedBrush : transparentBrush);
+            border.BorderBrush = (Selected ? borderBrush : transparentBrush);
         }
 
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
