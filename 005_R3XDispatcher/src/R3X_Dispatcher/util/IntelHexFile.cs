@@ -8,7 +8,7 @@ namespace R3X_Dispatcher.util
     {
         public bool read(string file)
         {
-            bool adressReset = false;
+            bool endOfFileFound = false;
 
             using StreamReader sr = new StreamReader(file);
             string line = sr.ReadLine();
@@ -80,7 +80,7 @@ namespace R3X_Dispatcher.util
                     else if (type == "01")
                     {
                         // end
-                        adressReset = true;
+                        endOfFileFound = true;
                     }
                 }
                 line = sr.ReadLine();
@@ -88,7 +88,7 @@ namespace R3X_Dispatcher.util
 
             sr.Close();
 
-            return adressReset;
+            return endOfFileFound;
         }
         
         public byte[] getBuffer()
