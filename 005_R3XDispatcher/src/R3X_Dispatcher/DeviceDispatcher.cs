@@ -57,11 +57,11 @@ namespace R3X_Dispatcher
 
 					R3XDevice.getInstance().open(device.Connection);
 					deviceManager.setData("launcher_type", "DEVICEMANAGER");
-					Message response = R3XDevice.getInstance().sendMessageAndReceive(0, null);
-					if (response != null && response.messageID == 0)
+					Message response = R3XDevice.getInstance().sendMessageAndReceive(BootloaderDeviceModeMessage.GETDEVICEMODE, null);
+					if (response != null && response.messageID == BootloaderDeviceModeMessage.GETDEVICEMODE)
 					{
 						BootloaderDeviceModeMessage deviceModeResponse = new BootloaderDeviceModeMessage(response.data);
-						if (deviceModeResponse.devicemode == 0)
+						if (deviceModeResponse.devicemode == (int)BootloaderDeviceModeMessage.DEVICEMODE.BOOTLOADER)
 						{
 							attachConnectionChanged();
 							DeviceManager = deviceManager;
@@ -198,7 +198,7 @@ namespace R3X_Dispatcher
 		{
 			if (askUpdateFirmware(launcher, version))
 			{
-				R3XDevice.getInstance().sendMessage(2, null);
+				R3XDevice.getInstance().sendMessage(BootloaderDeviceModeMessage.START_BOOTLOADER, null);
 				attachConnectionChanged();
 				DeviceManager = launcher;
 				return this;
@@ -215,7 +215,7 @@ namespace R3X_Dispatcher
 			if (askUpdateFirmware(launcher, version))
 			{
 				R3XDevice.getInstance().open(device.Connection);
-				R3XDevice.getInstance().sendMessage(2, null);
+				R3XDevice.getInstance().sendMessage(BootloaderDeviceModeMessage.START_BOOTLOADER, null);
 				attachConnectionChanged();
 				DeviceManager = launcher;
 				return this;

@@ -122,7 +122,7 @@ namespace R3X_Dispatcher.pages
 
         private void statusUpdateTimer(object sender, EventArgs e)
         {
-            R3XDevice.getInstance().sendMessageAndReceive(0, null);
+            R3XDevice.getInstance().sendMessageAndReceive(BootloaderDeviceModeMessage.GETDEVICEMODE, null);
         }
 
         private void OnConnectionStateChange(object sender, EventArgs e)

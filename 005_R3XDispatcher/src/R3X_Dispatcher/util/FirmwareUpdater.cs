@@ -109,8 +109,8 @@ namespace R3X_Dispatcher.util
             bool hasOneLineDialog = false;
             try
             {
-                var msg = R3XDevice.getInstance().sendMessageAndReceive(100);
-                if (msg != null && msg.messageID == 100)
+                var msg = R3XDevice.getInstance().sendMessageAndReceive(BootloaderShowInfoMessage.SHOW_INFO);
+                if (msg != null && msg.messageID == BootloaderShowInfoMessage.SHOW_INFO)
                 {
                     hasOneLineDialog = true;
                     BootloaderShowInfoMessage showInfo = new BootloaderShowInfoMessage();
@@ -119,7 +119,7 @@ namespace R3X_Dispatcher.util
                     showInfo.color_r = 255;
                     showInfo.color_g = 255;
                     showInfo.color_b = 255;
-                    R3XDevice.getInstance().sendMessageAndReceive(100, showInfo.getBuffer());
+                    R3XDevice.getInstance().sendMessageAndReceive(BootloaderShowInfoMessage.SHOW_INFO, showInfo.getBuffer());
                 }
             } catch { }
             
@@ -186,7 +186,7 @@ namespace R3X_Dispatcher.util
                     showInfo.color_r = 255;
                     showInfo.color_g = 255;
                     showInfo.color_b = 255;
-                    R3XDevice.getInstance().sendMessageAndReceive(100, showInfo.getBuffer());
+                    R3XDevice.getInstance().sendMessageAndReceive(BootloaderShowInfoMessage.SHOW_INFO, showInfo.getBuffer());
                 }
 
                 progress.setFirmwareUpdateProgress(currentpage + 1);
@@ -243,7 +243,7 @@ namespace R3X_Dispatcher.util
                     showInfo.color_r = 255;
                     showInfo.color_g = 255;
                     showInfo.color_b = 255;
-                    R3XDevice.getInstance().sendMessageAndReceive(100, showInfo.getBuffer());
+                    R3XDevice.getInstance().sendMessageAndReceive(BootloaderShowInfoMessage.SHOW_INFO, showInfo.getBuffer());
                 }
 
                 progress.setFirmwareUpdateProgress(currentpage + 1);
@@ -259,7 +259,7 @@ namespace R3X_Dispatcher.util
 
 
             System.Threading.Thread.Sleep(300);
-            R3XDevice.getInstance().sendMessage(2);
+            R3XDevice.getInstance().sendMessage(BootloaderDeviceModeMessage.START_APPLICATION);
             
             progress.setFirmwareUpdateAction("FIRMWAREUPDATE_ACTION_READY");
 
