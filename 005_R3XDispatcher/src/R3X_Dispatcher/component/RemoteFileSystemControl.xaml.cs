@@ -204,7 +204,7 @@ namespace R3X_Dispatcher.component
 
             foreach (FileSystemListEntry remoteEntry in entries)
             {
-                bool isDirectory = remoteEntry.type == 1;
+                bool isDirectory = remoteEntry.type == (int)FileSystemListEntry.FILESYSTEM_ENTRY.DIRECTORY;
                 string childRemote = combine(remoteDir, remoteEntry.name);
                 string childRelative = relativeDir + "\\" + remoteEntry.name;
 
@@ -319,7 +319,7 @@ namespace R3X_Dispatcher.component
             runOperation("Erstelle Ordner...", () =>
             {
                 FileSystemCreateDirMessage message = new FileSystemCreateDirMessage();
-                message.command = 7; // Ordner anlegen
+                message.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.CREATE_DIR;
                 message.path = path;
                 bool ok = simpleRequest(message.getBuffer());
                 finishAndRefresh(ok, "Ordner erstellt", "Ordner erstellen fehlgeschlagen");
@@ -340,7 +340,7 @@ namespace R3X_Dispatcher.component
             runOperation("Benenne um...", () =>
             {
                 FileSystemRenameMessage message = new FileSystemRenameMessage();
-                message.command = 4; // Umbenennen
+                message.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.RENAME;
                 message.path = path;
                 message.path_new = pathNew;
                 bool ok = simpleRequest(message.getBuffer());
@@ -364,14 +364,14 @@ namespace R3X_Dispatcher.component
                 if (directory)
                 {
                     FileSystemDeleteDirMessage message = new FileSystemDeleteDirMessage();
-                    message.command = 8; // Ordner loeschen
+                    message.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.DELETE_DIR;
                     message.path = path;
                     buffer = message.getBuffer();
                 }
                 else
                 {
                     FileSystemDeleteMessage message = new FileSystemDeleteMessage();
-                    message.command = 3; // Datei loeschen
+                    message.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.DELETE;
                     message.path = path;
                     buffer = message.getBuffer();
                 }
@@ -428,10 +428,10 @@ namespace R3X_Dispatcher.component
             {
                 // Kartenstatus (FileSystemMountMessage)
                 FileSystemMountMessage mountMessage = new FileSystemMountMessage();
-                mountMessage.command = 1; // Mount
+                mountMessage.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.MOUNT;
                 Message mountReceived = transceive(mountMessage.getBuffer());
 
-                if (mountReceived == null || mountReceived.data == null || mountReceived.data.Length != 130)
+                if (mountReceived == null || mountReceived.data == null || mountReceived.data.Length != FileSystemMountResponse.SIZE)
                 {
                     finish(false, "", "Keine Verbindung zum Gerät");
                     return;
@@ -478,12 +478,12 @@ namespace R3X_Dispatcher.component
             while (true)
             {
                 FileSystemListMessage request = new FileSystemListMessage();
-                request.command = 2; // Verzeichnis auflisten
+                request.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.LIST;
                 request.path = path;
                 request.start_index = entries.Count;
 
                 Message received = transceive(request.getBuffer());
-                if (received == null || received.data == null || received.data.Length != 1603) return false;
+                if (received == null || received.data == null || received.data.Length != FileSystemListResponse.SIZE) return false;
                 FileSystemListResponse response = new FileSystemListResponse(received.data);
                 if (response.result != 0) return false;
 
@@ -530,12 +530,12 @@ namespace R3X_Dispatcher.component
                 while (true)
                 {
                     FileSystemDownloadMessage request = new FileSystemDownloadMessage();
-                    request.command = 5; // Download
+                    request.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.DOWNLOAD;
                     request.path = path;
                     request.offset = offset;
 
                     Message received = transceive(request.getBuffer());
-                    if (received == null || received.data == null || received.data.Length != 1036) return false;
+                    if (received == null || received.data == null || received.data.Length != FileSystemDownloadResponse.SIZE) return false;
                     FileSystemDownloadResponse response = new FileSystemDownloadResponse(received.data);
                     if (response.result != 0) return false;
 
@@ -572,10 +572,10 @@ namespace R3X_Dispatcher.component
                 do
                 {
                     int count = all.Length - (int) offset;
-                    if (count > 1024) count = 1024;
+                    if (count > FileSystemMessage.FILESYSTEM_TRANSFER_SIZE) count = FileSystemMessage.FILESYSTEM_TRANSFER_SIZE;
 
                     FileSystemUploadMessage request = new FileSystemUploadMessage();
-                    request.command = 6; // Upload
+                    request.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.UPLOAD;
                     request.path = path;
                     request.offset = offset;
                     request.total_size = all.Length;
@@ -583,7 +583,7 @@ namespace R3X_Dispatcher.component
                     Array.Copy(all, offset, request.data, 0, count);
 
                     Message received = transceive(request.getBuffer());
-                    if (received == null || received.data == null || received.data.Length != 6) return false;
+                    if (received == null || received.data == null || received.data.Length != FileSystemUploadResponse.SIZE) return false;
                     FileSystemUploadResponse response = new FileSystemUploadResponse(received.data);
                     if (response.result != 0) return false;
 
@@ -638,7 +638,7 @@ namespace R3X_Dispatcher.component
         private bool createDirRemote(string path)
         {
             FileSystemCreateDirMessage request = new FileSystemCreateDirMessage();
-            request.command = 7; // Ordner anlegen
+            request.command = (int)FileSystemMessage.FILESYSTEM_COMMAND.CREATE_DIR;
             request.path = path;
             return simpleRequest(request.getBuffer());
         }
@@ -651,7 +651,7 @@ namespace R3X_Dispatcher.component
         private bool simpleRequest(byte[] buffer)
         {
             Message received = transceive(buffer);
-            if (received == null || received.data == null || received.data.Length != 2) return false;
+            if (received == null || received.data == null || received.data.Length != FileSystemDeleteResponse.SIZE) return false;
             return new FileSystemDeleteResponse(received.data).result == 0;
         }
 
@@ -663,7 +663,7 @@ namespace R3X_Dispatcher.component
         private Message transceive(byte[] data)
         {
             if (R3XDevice.getInstance() == null || !R3XDevice.getInstance().connected()) return null;
-            return R3XDevice.getInstance().sendMessageAndReceive(240, data);
+            return R3XDevice.getInstance().sendMessageAndReceive(FileSystemMessage.FILESYSTEM, data);
         }
 
         /// <summary>
@@ -726,15 +726,15 @@ namespace R3X_Dispatcher.component
             // Ordner zuerst, dann nach Name
             entries.Sort((lhs, rhs) =>
             {
-                bool lhsDir = lhs.type == 1;
-                bool rhsDir = rhs.type == 1;
+                bool lhsDir = lhs.type == (int)FileSystemListEntry.FILESYSTEM_ENTRY.DIRECTORY;
+                bool rhsDir = rhs.type == (int)FileSystemListEntry.FILESYSTEM_ENTRY.DIRECTORY;
                 if (lhsDir != rhsDir) return lhsDir ? -1 : 1; // Ordner zuerst
                 return string.Compare(lhs.name, rhs.name, StringComparison.OrdinalIgnoreCase);
             });
 
             foreach (FileSystemListEntry entry in entries)
             {
-                bool isDir = entry.type == 1;
+                bool isDir = entry.type == (int)FileSystemListEntry.FILESYSTEM_ENTRY.DIRECTORY;
                 // Windows-Systemverzeichnis der Kartenformatierung nicht anzeigen
                 if (isDir && string.Equals(entry.name, "System Volume Information", StringComparison.OrdinalIgnoreCase)) continue;
                 rows.Add(new RemoteFileEntry
@@ -786,9 +786,9 @@ namespace R3X_Dispatcher.component
 
         private bool checkPathLength(string path)
         {
-            if (path.Length > 128)
+            if (path.Length > FileSystemMessage.FILESYSTEM_MAX_STRING_LENGTH)
             {
-                setStatus("Pfad zu lang (maximal " + 128 + " Zeichen)");
+                setStatus("Pfad zu lang (maximal " + FileSystemMessage.FILESYSTEM_MAX_STRING_LENGTH + " Zeichen)");
                 return false;
             }
             return true;
