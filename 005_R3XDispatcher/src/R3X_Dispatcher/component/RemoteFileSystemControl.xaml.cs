@@ -540,7 +540,7 @@ namespace R3X_Dispatcher.component
                     if (response.result != 0) return false;
 
                     output.Write(response.data, 0, response.count);
-                    offset += (long) response.count;
+                    offset += response.count;
 
                     if (progress != null)
                     {

@@ -15,7 +15,7 @@ namespace R3X_Dispatcher.communication.messages {
         public const long SIZE_path = 128;
         public int command;
         private String _path = "";
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemDeleteMessage()
         {

@@ -19,7 +19,7 @@ namespace R3X_Dispatcher.communication.messages {
         public int command;
         private String _path = "";
         public int start_index;
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemListMessage()
         {

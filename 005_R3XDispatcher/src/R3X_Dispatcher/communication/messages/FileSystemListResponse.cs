@@ -43,7 +43,7 @@ namespace R3X_Dispatcher.communication.messages {
             new FileSystemListEntry(),
             new FileSystemListEntry()
         };
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemListResponse()
         {

@@ -12,7 +12,7 @@ namespace R3X_Dispatcher.communication.messages {
         public const long MIN_command = 0;
         public const long MAX_command = 255;
         public int command;
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemMountMessage()
         {

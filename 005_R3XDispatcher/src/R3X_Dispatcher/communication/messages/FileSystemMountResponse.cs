@@ -19,7 +19,7 @@ namespace R3X_Dispatcher.communication.messages {
         public int command;
         public int result;
         private String _label = "";
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemMountResponse()
         {

@@ -18,7 +18,7 @@ namespace R3X_Dispatcher.communication.messages {
         public int command;
         private String _path = "";
         private String _path_new = "";
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemRenameMessage()
         {

@@ -16,7 +16,7 @@ namespace R3X_Dispatcher.communication.messages {
         public const long MAX_result = 255;
         public int command;
         public int result;
-        public const Byte FILESYSTEM = (byte)240;
+        public const Byte FILESYSTEM = 240;
 
         public FileSystemRenameResponse()
         {
