@@ -88,9 +88,7 @@ namespace R3X_Dispatcher.util
 
         public static string getSoftwareTimestampString(BootloaderVersionMessage version)
         {
-            string ret = "";
-            ret = version.timestamp_year.ToString("D4") + version.timestamp_month.ToString("D2") + version.timestamp_day.ToString("D2") + version.timestamp_hour.ToString("D2") + version.timestamp_minute.ToString("D2");
-            return ret;
+            return version.timestamp_year.ToString("D4") + version.timestamp_month.ToString("D2") + version.timestamp_day.ToString("D2") + version.timestamp_hour.ToString("D2") + version.timestamp_minute.ToString("D2");
         }
 
         public static int compareVersion(string v1, string v2)
