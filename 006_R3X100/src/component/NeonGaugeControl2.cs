@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace R3X_1_0_0.component
 {
-	public class NeonGaugeControl2 : FrameworkElement
+	public class NeonGaugeControl : FrameworkElement
 	{
 		// --------------------------------------------------
 		// Dependency Properties
@@ -15,7 +15,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"Minimum",
 				typeof( double ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					0.0,
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -24,7 +24,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"Maximum",
 				typeof( double ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					100.0,
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -33,7 +33,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"Value",
 				typeof( double ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					0.0,
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -42,7 +42,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"Caption",
 				typeof( string ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					"",
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -51,7 +51,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"Unit",
 				typeof( string ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					"%",
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -60,7 +60,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"AccentColor",
 				typeof( Color ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					Color.FromRgb( 0, 165, 255 ),
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
@@ -68,7 +68,7 @@ namespace R3X_1_0_0.component
 			DependencyProperty.Register(
 				"ZeroCentered",
 				typeof( bool ),
-				typeof( NeonGaugeControl2 ),
+				typeof( NeonGaugeControl ),
 				new FrameworkPropertyMetadata(
 					false,
 					FrameworkPropertyMetadataOptions.AffectsRender ) );
