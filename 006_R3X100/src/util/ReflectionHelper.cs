@@ -57,14 +57,14 @@ namespace R3X_1_0_0.util
                 }
                 else
                 {
-                    int arrayIndex2 = Convert.ToInt32(part);
+                    int arrayIndex = Convert.ToInt32(part);
                     var enumerator = obj as System.Collections.IEnumerable;
                     if (enumerator != null)
                     {
                         int index = 0;
                         foreach (var e in enumerator)
                         {
-                            if (index == arrayIndex2)
+                            if (index == arrayIndex)
                             {
                                 type = e.GetType();
                                 obj = e;
@@ -285,14 +285,14 @@ namespace R3X_1_0_0.util
                 }
                 else
                 {
-                    int arrayIndex2 = Convert.ToInt32(part);
+                    int arrayIndex = Convert.ToInt32(part);
                     var enumerator = obj as System.Collections.IEnumerable;
                     if (enumerator != null)
                     {
                         int index = 0;
                         foreach (var e in enumerator)
                         {
-                            if (index == arrayIndex2)
+                            if (index == arrayIndex)
                             {
                                 type = e.GetType();
                                 obj = e;
@@ -320,7 +320,7 @@ namespace R3X_1_0_0.util
 
         public static Dictionary<string, object> analyseObject(object ana, string prefix = "")
         {
-            Dictionary<string, object> lvis = new Dictionary<string, object>();
+            Dictionary<string, object> values = new Dictionary<string, object>();
             var myType = ana.GetType();
             FieldInfo[] myFields = myType.GetFields();
 
@@ -338,7 +338,7 @@ namespace R3X_1_0_0.util
                             var varr = (Int32[])val;
                             for (int i = 0; i < varr.Length; i++)
                             {
-                                lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                                values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                             }
                         }
                         else if (val is Int64[])
@@ -346,7 +346,7 @@ namespace R3X_1_0_0.util
                             var varr = (Int64[])val;
                             for (int i = 0; i < varr.Length; i++)
                             {
-                                lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                                values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                             }
                         }
                         else if (val is bool[])
@@ -354,7 +354,7 @@ namespace R3X_1_0_0.util
                             var varr = (bool[])val;
                             for (int i = 0; i < varr.Length; i++)
                             {
-                                lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                                values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                             }
                         }
                         else if (val is string[])
@@ -362,7 +362,7 @@ namespace R3X_1_0_0.util
                             var varr = (string[])val;
                             for (int i = 0; i < varr.Length; i++)
                             {
-                                lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                                values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                             }
                         }
                         else if (val != null)
@@ -370,7 +370,7 @@ namespace R3X_1_0_0.util
                             for (int i = 0; i < val.Length; i++)
                             {
                                 var element = val.GetValue(i);
-                                lvis = lvis = lvis.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
+                                values = values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
                             }
                         }
                     }
@@ -378,7 +378,7 @@ namespace R3X_1_0_0.util
                     {
                         if (t.FullName != "System.String" && f.GetValue(ana) != null)
                         {
-                            lvis = lvis.Concat(analyseObject(f.GetValue(ana), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
+                            values = values.Concat(analyseObject(f.GetValue(ana), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
                         }
                         else
                         {
@@ -387,7 +387,7 @@ namespace R3X_1_0_0.util
                             {
                                 var name = prefix + "." + f.Name;
                                 name = name.Trim('.');
-                                lvis.Add(name, val);
+                                values.Add(name, val);
                             }
                         }
                     }
@@ -398,7 +398,7 @@ namespace R3X_1_0_0.util
                         {
                             var name = prefix + "." + f.Name;
                             name = name.Trim('.');
-                            lvis.Add(name, val);
+                            values.Add(name, val);
                         }
                     }
                 }
@@ -417,7 +417,7 @@ namespace R3X_1_0_0.util
                         var varr = (Int32[])val;
                         for (int i = 0; i < varr.Length; i++)
                         {
-                            lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                            values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                         }
                     }
                     else if (val is Int64[])
@@ -425,7 +425,7 @@ namespace R3X_1_0_0.util
                         var varr = (Int64[])val;
                         for (int i = 0; i < varr.Length; i++)
                         {
-                            lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                            values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                         }
                     }
                     else if (val is bool[])
@@ -433,7 +433,7 @@ namespace R3X_1_0_0.util
                         var varr = (bool[])val;
                         for (int i = 0; i < varr.Length; i++)
                         {
-                            lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                            values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                         }
                     }
                     else if (val is string[])
@@ -441,7 +441,7 @@ namespace R3X_1_0_0.util
                         var varr = (string[])val;
                         for (int i = 0; i < varr.Length; i++)
                         {
-                            lvis.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
+                            values.Add((prefix + "." + f.Name + "." + i.ToString()).Trim('.'), varr[i]);
                         }
                     }
                     else if (val != null)
@@ -449,7 +449,7 @@ namespace R3X_1_0_0.util
                         for (int i = 0; i < val.Length; i++)
                         {
                             var element = val.GetValue(i);
-                            lvis = lvis = lvis.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
+                            values = values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
                         }
                     }
                 }
@@ -457,7 +457,7 @@ namespace R3X_1_0_0.util
                 {
                     if (t.FullName != "System.String" && f.GetValue(ana, null) != null)
                     {
-                        lvis = lvis.Concat(analyseObject(f.GetValue(ana, null), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
+                        values = values.Concat(analyseObject(f.GetValue(ana, null), prefix + "." + f.Name)).ToDictionary(e => e.Key, e => e.Value);
                     }
                     else
                     {
@@ -467,7 +467,7 @@ namespace R3X_1_0_0.util
                         {
                             var name = prefix + "." + f.Name;
                             name = name.Trim('.');
-                            lvis.Add(name, val);
+                            values.Add(name, val);
                         }
                     }
                 }
@@ -479,12 +479,12 @@ namespace R3X_1_0_0.util
                     {
                         var name = prefix + "." + f.Name;
                         name = name.Trim('.');
-                        lvis.Add(name, val);
+                        values.Add(name, val);
                     }
                 }
             }
 
-            return lvis;
+            return values;
         }
 
         // ############################################################
