@@ -370,7 +370,7 @@ namespace R3X_1_0_0.util
                             for (int i = 0; i < val.Length; i++)
                             {
                                 var element = val.GetValue(i);
-                                values = values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
+                                values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
                             }
                         }
                     }
@@ -449,7 +449,7 @@ namespace R3X_1_0_0.util
                         for (int i = 0; i < val.Length; i++)
                         {
                             var element = val.GetValue(i);
-                            values = values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
+                            values = values.Concat(analyseObject(element, prefix + "." + f.Name + "." + i.ToString())).ToDictionary(e => e.Key, e => e.Value);
                         }
                     }
                 }
