@@ -86,7 +86,7 @@ namespace R3X_1_0_0
             pageHandler = new ToolbarPageHandler(toolbar);
             pageHandler.PageChange += OnToolbarPageChange;
             pageHandler.addPage(new pages.information.InformationPageProvider(this));
-            pageHandler.addSeparator((string)null);
+            pageHandler.addSeparator(null);
 
             pageHandler.addPage(new pages.receiver.ReceiverPageProvider(this));
             pageHandler.addPage(new pages.telemetry.TelemetryPageProvider(this));
@@ -94,14 +94,14 @@ namespace R3X_1_0_0
             pageHandler.addPage(new pages.sensor.SensorPageProvider(this));
             pageHandler.addPage(new pages.settings.SettingsPageProvider(this));
 
-            pageHandler.addSeparator((string)null);
+            pageHandler.addSeparator(null);
             pageHandler.addPage(new pages.mode.ModePageProvider(this, 1));
             pageHandler.addPage(new pages.mode.ModePageProvider(this, 2));
 
-            pageHandler.addSeparator((string)null);
+            pageHandler.addSeparator(null);
             pageHandler.addPage(new pages.rescue.RescuePageProvider(this));
 
-            pageHandler.addSeparator((string)null);
+            pageHandler.addSeparator(null);
             pageHandler.addPage(new pages.firmwareupdate.FirmwareUpdatePageProvider());
 
             toolbar.SelectedTileId = "PAGE_INFO";

@@ -158,7 +158,7 @@ namespace R3X_1_0_0.util
                         else
                             if (searchResult.Field.FieldType.Name == "Int64")
                         {
-                            long val = (long)value;
+                            long val = value;
                             searchResult.Field.SetValue(searchResult.Instance, val);
                             result.ResultType = ReflectionType.FIELD;
                         }
@@ -178,7 +178,7 @@ namespace R3X_1_0_0.util
                             else
                                 if (searchResult.Property.PropertyType.Name == "Int64")
                             {
-                                long val = (long)value;
+                                long val = value;
                                 searchResult.Property.SetValue(searchResult.Instance, val, BindingFlags.Default, null, null, null);
                                 result.ResultType = ReflectionType.PROPERTY;
                             }
@@ -198,7 +198,7 @@ namespace R3X_1_0_0.util
                                 else if (searchResult.Instance is Int64[])
                                 {
                                     var arr = (long[])searchResult.Instance;
-                                    arr[searchResult.ArrayIndex] = (long)value;
+                                    arr[searchResult.ArrayIndex] = value;
                                     result.ResultType = ReflectionType.ARRAY;
                                 }
                                 else
@@ -262,7 +262,7 @@ namespace R3X_1_0_0.util
             Type type = config.GetType();
             var obj = config;
 
-            var fieldInfo = (FieldInfo)null;
+            FieldInfo fieldInfo = null;
 
             while (attribute.Contains('.') && (type != null) && (obj != null))
             {

@@ -145,14 +145,14 @@ public class EasyServoConfiguration : IMessageData, IDataSerialize
 	 public byte[] getBuffer()
 	{
 		List<byte> buffer = new List<byte> ();
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.function));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.minimum));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.maximum));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.reverse));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.mixfunction_minimum));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.mixfunction_maximum));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.mixfunction_reverse));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.failsafe_position));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.function));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.minimum));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.maximum));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.reverse));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.mixfunction_minimum));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.mixfunction_maximum));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.mixfunction_reverse));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.failsafe_position));
 		return buffer.ToArray ();
 
 	}

@@ -373,17 +373,17 @@ public class EasyStatusMessage : IMessageData, IDataSerialize
 	 public byte[] getBuffer()
 	{
 		List<byte> buffer = new List<byte> ();
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.version));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.version));
 		buffer.AddRange(NumberConvert.toBufferUInt32((uint)this.uptime));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.performance));
-		buffer.AddRange(NumberConvert.toBufferInt16((int)this.temperature));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.voltage_bec));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.voltage_flight));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.performance));
+		buffer.AddRange(NumberConvert.toBufferInt16(this.temperature));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.voltage_bec));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.voltage_flight));
 		buffer.AddRange(NumberConvert.toBufferUInt32((uint)this.errormode));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.wizard_running));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.wizard_page));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.mode));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.rcinput_activeid));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.wizard_running));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.wizard_page));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.mode));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.rcinput_activeid));
 		buffer.AddRange(NumberConvert.toBufferUInt16( this.rcinput));
 		buffer.AddRange((this.rcinput_port[0]).getBuffer());
 		buffer.AddRange((this.rcinput_port[1]).getBuffer());
@@ -391,11 +391,11 @@ public class EasyStatusMessage : IMessageData, IDataSerialize
 		buffer.AddRange((this.aileron).getBuffer());
 		buffer.AddRange((this.elevator).getBuffer());
 		buffer.AddRange((this.rudder).getBuffer());
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.gain));
-		buffer.AddRange(NumberConvert.toBufferInt16((int)this.orientation_roll));
-		buffer.AddRange(NumberConvert.toBufferInt16((int)this.orientation_pitch));
-		buffer.AddRange(NumberConvert.toBufferUInt8((int)this.orientation_overhead));
-		buffer.AddRange(NumberConvert.toBufferUInt16((int)this.debug_available));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.gain));
+		buffer.AddRange(NumberConvert.toBufferInt16(this.orientation_roll));
+		buffer.AddRange(NumberConvert.toBufferInt16(this.orientation_pitch));
+		buffer.AddRange(NumberConvert.toBufferUInt8(this.orientation_overhead));
+		buffer.AddRange(NumberConvert.toBufferUInt16(this.debug_available));
 		buffer.AddRange(NumberConvert.toBufferInt32((int)this.debug1));
 		buffer.AddRange(NumberConvert.toBufferInt32((int)this.debug2));
 		buffer.AddRange(NumberConvert.toBufferInt32((int)this.debug3));

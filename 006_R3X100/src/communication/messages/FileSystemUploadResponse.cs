@@ -63,7 +63,7 @@ namespace R3X_1_0_0.communication.messages {
 
 		//Size of message
 		public int getSize() {
-			return (int)SIZE;
+			return SIZE;
 		}
 
 		//Initialisation from object
