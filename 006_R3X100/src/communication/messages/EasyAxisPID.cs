@@ -65,7 +65,7 @@ namespace R3X_1_0_0.communication.messages
         }
         public int getSize()
         {
-            return 8;
+            return SIZE;
         }
         public void fromObject(Object obj)
         {

@@ -64,7 +64,7 @@ namespace R3X_1_0_0.communication.messages
         }
         public int getSize()
         {
-            return 5;
+            return SIZE;
         }
         public void fromObject(Object obj)
         {
