@@ -47,12 +47,12 @@ namespace R3X_1_0_0
                 {
                     
 
-                    Device.sendMessage(0, null);
+                    Device.sendMessage(DeviceModeMessage.GETDEVICEMODE, null);
                     Message om = Device.readMessage(true);
-                    if (om != null && om.messageID == 0)
+                    if (om != null && om.messageID == DeviceModeMessage.GETDEVICEMODE)
                     {
                         DeviceModeMessage bdm = new DeviceModeMessage(om.data);
-                        if (bdm.devicemode == 0)
+                        if (bdm.devicemode == (int)DeviceModeMessage.DEVICEMODE.BOOTLOADER)
                         {
                             throw new Exception("Device is in bootloader mode");
                         }
@@ -68,7 +68,7 @@ namespace R3X_1_0_0
                 try
                 {
                     //try get version
-                    VersionMessage vm = new VersionMessage(Device.sendMessageAndReceive(1, null).data);
+                    VersionMessage vm = new VersionMessage(Device.sendMessageAndReceive(VersionMessage.GETVERSION, null).data);
 
                     if (vm.major != Version.VERSION_INFO_SOFTWARE_MAJOR || vm.minor != Version.VERSION_INFO_SOFTWARE_MINOR || vm.patch != Version.VERSION_INFO_SOFTWARE_PATCH)
                     {

@@ -195,8 +195,8 @@ namespace R3X_1_0_0
                             // read debug information
                             if (statusdata.debug_available > 0)
                             {
-                                Message debugData = DeviceInterface.Device.sendMessageAndReceive(0xFE);
-                                if ((debugData != null) && (debugData.messageID == 0xFE) && (debugData.data != null))
+                                Message debugData = DeviceInterface.Device.sendMessageAndReceive(DebugMessage.DEBUGMESSAGE);
+                                if ((debugData != null) && (debugData.messageID == DebugMessage.DEBUGMESSAGE) && (debugData.data != null))
                                 {
                                     int debugOverflow = NumberConvert.getUInt16(debugData.data, 0);
                                     string debugMsg = NumberConvert.getStringASCII(debugData.data, 2, debugData.data.Length - 2);
@@ -239,7 +239,7 @@ namespace R3X_1_0_0
 
                     if (w.ShowDialog() == true)
                     {
-                        DeviceInterface.Device.sendMessage(0x02);
+                        DeviceInterface.Device.sendMessage(DeviceModeMessage.START_BOOTLOADER);
                     }
 
                     DeviceInterface.Device?.close();
@@ -316,13 +316,13 @@ namespace R3X_1_0_0
                 }
                 else if (e.selectedKey == "device_restart_bootloader")
                 {
-                    DeviceInterface.Device.sendMessage(0x02);
+                    DeviceInterface.Device.sendMessage(DeviceModeMessage.START_BOOTLOADER);
                     DeviceInterface.Device.CloseRequested = true;
                     Close();
                 }
                 else if (e.selectedKey == "device_restart")
                 {
-                    DeviceInterface.Device.sendMessage(0x12);
+                    DeviceInterface.Device.sendMessage(DeviceModeMessage.RESTART_APPLICATION);
                     DeviceInterface.Device.CloseRequested = true;
                     Close();
                 }

@@ -155,8 +155,8 @@ namespace R3X_1_0_0.communication
         {
             if (connected())
             {
-                Message answer = sendMessageAndReceive(1);
-                if (answer != null && answer.messageID == 1)
+                Message answer = sendMessageAndReceive(VersionMessage.GETVERSION);
+                if (answer != null && answer.messageID == VersionMessage.GETVERSION)
                 {
                     VersionMessage version = new VersionMessage(answer.data);
                     if (version != null)
@@ -176,8 +176,8 @@ namespace R3X_1_0_0.communication
             Int32 savedTimeout = getTimeout();
             setTimeout(400);
 
-            Message message = sendMessageAndReceive(10);
-            if (message != null && message.isMessageIDVersion(10, 1))
+            Message message = sendMessageAndReceive(EasyStatusMessage.GET_EASYSTATUS);
+            if (message != null && message.isMessageIDVersion(EasyStatusMessage.GET_EASYSTATUS, EasyStatusMessage.VERSION))
             {
                 EasyStatusMessage status = new EasyStatusMessage(message.data);
                 statusData = status;
@@ -213,28 +213,28 @@ namespace R3X_1_0_0.communication
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void readConfiguration()
         {
-            Message message = this.sendMessageAndReceive(11);
-            if (message != null && message.isMessageIDVersion(11, 1) )
+            Message message = this.sendMessageAndReceive(EasySystemConfiguration.GET_EASYCONFIG);
+            if (message != null && message.isMessageIDVersion(EasySystemConfiguration.GET_EASYCONFIG, EasySystemConfiguration.VERSION) )
             {
                 try
                 {
                     var system = new EasySystemConfiguration( message.data);
 
                     EasyModeConfigurationMessage modeMsg = new EasyModeConfigurationMessage();
-                    modeMsg.version = 1;
+                    modeMsg.version = EasyModeConfigurationMessage.VERSION;
 
                     modeMsg.mode = 0;
                     DeviceInterface.DeviceManager.setData("connectwindow_step", "3");
                     DeviceInterface.DeviceManager.setData("connectwindow_steptext", StringResource.getResourceString("CONNECT_GETMODE1"));
-                    message = this.sendMessageAndReceive(21, modeMsg.getBuffer());
-                    if (message != null && message.isMessageIDVersion(21, 1))
+                    message = this.sendMessageAndReceive(EasyModeConfigurationMessage.GET_EASYMODE, modeMsg.getBuffer());
+                    if (message != null && message.isMessageIDVersion(EasyModeConfigurationDataMessage.GET_EASYMODE, EasyModeConfigurationDataMessage.VERSION))
                     {
                         var mode0 = new EasyModeConfigurationDataMessage(message.data);
                         modeMsg.mode = 1;
                         DeviceInterface.DeviceManager.setData("connectwindow_step", "4");
                         DeviceInterface.DeviceManager.setData("connectwindow_steptext", StringResource.getResourceString("CONNECT_GETMODE2"));
-                        message = this.sendMessageAndReceive(21, modeMsg.getBuffer());
-                        if (message != null && message.isMessageIDVersion(21, 1))
+                        message = this.sendMessageAndReceive(EasyModeConfigurationMessage.GET_EASYMODE, modeMsg.getBuffer());
+                        if (message != null && message.isMessageIDVersion(EasyModeConfigurationDataMessage.GET_EASYMODE, EasyModeConfigurationDataMessage.VERSION))
                         {
                             var mode1 = new EasyModeConfigurationDataMessage(message.data);
                             this.config.easy.system = system;
@@ -264,14 +264,14 @@ namespace R3X_1_0_0.communication
         {
             bool changed = this.SystemConfigProvider.Changes;
             byte[] buffer = this.config.easy.system.getBuffer();
-            Message answer = this.sendMessageAndReceive(13, buffer);
+            Message answer = this.sendMessageAndReceive(EasySystemConfiguration.SAVE_EASYCONFIG, buffer);
             if (answer == null)
                 throw new Exception("NO_RESPONSE");
-            else if (answer.messageID == 9)
+            else if (answer.messageID == ErrorMessage.ERROR)
             {
                 var text = "";
-                answer = this.sendMessageAndReceive(1);
-                if (answer != null && answer.messageID == 1)
+                answer = this.sendMessageAndReceive(VersionMessage.GETVERSION);
+                if (answer != null && answer.messageID == VersionMessage.GETVERSION)
                 {
                     try
                     {
@@ -291,18 +291,18 @@ namespace R3X_1_0_0.communication
                 {
                     var modeMsg = new EasyModeConfigurationDataMessage();
 
-                    modeMsg.version = 1;
+                    modeMsg.version = EasyModeConfigurationDataMessage.VERSION;
                     modeMsg.mode = index;
                     modeMsg.settings = this.config.easy.mode[index];
-                    answer = this.sendMessageAndReceive(23, modeMsg.getBuffer());
+                    answer = this.sendMessageAndReceive(EasyModeConfigurationDataMessage.SAVE_EASYMODE, modeMsg.getBuffer());
 
                     if (answer == null)
                         throw new Exception("NO_RESPONSE");
-                    else if (answer.messageID == 9)
+                    else if (answer.messageID == ErrorMessage.ERROR)
                     {
                         var text = "";
-                        answer = this.sendMessageAndReceive(1);
-                        if (answer != null && answer.messageID == 1)
+                        answer = this.sendMessageAndReceive(VersionMessage.GETVERSION);
+                        if (answer != null && answer.messageID == VersionMessage.GETVERSION)
                         {
                             try
                             {

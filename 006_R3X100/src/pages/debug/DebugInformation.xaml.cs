@@ -41,7 +41,7 @@ namespace R3X_1_0_0.pages.debug
 
         private void btnBootloader_Click(object sender, RoutedEventArgs e)
         {
-            DeviceInterface.Device.sendMessage(2, null);
+            DeviceInterface.Device.sendMessage(DeviceModeMessage.START_BOOTLOADER, null);
 
             DeviceInterface.Device.close();
         }
@@ -76,7 +76,7 @@ namespace R3X_1_0_0.pages.debug
 
         private unsafe void remoteRefresh_Click(object sender, RoutedEventArgs e)
         {
-            Plugin.communication.Message message = DeviceInterface.Device.sendMessageAndReceive(230, null);
+            Plugin.communication.Message message = DeviceInterface.Device.sendMessageAndReceive(RemoteControlDisplay.REMOTECONTROL_GETFRAMEBUFFER, null);
 
             if (message != null && message.data != null && message.data.Length == 5)
             {
@@ -88,7 +88,7 @@ namespace R3X_1_0_0.pages.debug
                 request.page = 0;
                 while (true)
                 {
-                    message = DeviceInterface.Device.sendMessageAndReceive(230, request.getBuffer());
+                    message = DeviceInterface.Device.sendMessageAndReceive(RemoteControlDisplay.REMOTECONTROL_GETFRAMEBUFFER, request.getBuffer());
 
                     if (message == null || message.data == null || message.data.Length == 2)
                         break;

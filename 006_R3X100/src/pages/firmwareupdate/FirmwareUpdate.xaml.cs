@@ -103,7 +103,7 @@ namespace R3X_1_0_0.pages.firmwareupdate
 
                 DeviceInterface.DeviceManager.setData("r3x_firmwareupdate", version);
                 DeviceInterface.DeviceManager.setData("reconnect", "true");
-                DeviceInterface.Device.sendMessage(2, null);
+                DeviceInterface.Device.sendMessage(DeviceModeMessage.START_BOOTLOADER, null);
                 DeviceInterface.Device.close();
             }
         }
@@ -117,7 +117,7 @@ namespace R3X_1_0_0.pages.firmwareupdate
 
         private void btnSwitchFirmwareType_Click(object sender, RoutedEventArgs e)
         {
-            DeviceInterface.Device.sendMessage(2, null);
+            DeviceInterface.Device.sendMessage(DeviceModeMessage.START_BOOTLOADER, null);
 
             DeviceInterface.Window.Close();
         }
