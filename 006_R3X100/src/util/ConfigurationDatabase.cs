@@ -94,21 +94,21 @@ namespace R3X_1_0_0.util
 
         public static string getDeviceDatabaseDirectory()
         {
-            string deviceSerial = getDatabaseDirectory();
+            string path = getDatabaseDirectory();
 
             VersionMessage deviceVersion = DeviceInterface.Device.versionInfo;
 
             if (deviceVersion != null)
             {
-                Directory.CreateDirectory(deviceSerial);
+                Directory.CreateDirectory(path);
 
-                deviceSerial = Path.Combine(deviceSerial, VersionHelper.getDeviceSerialString((deviceVersion)));
+                path = Path.Combine(path, VersionHelper.getDeviceSerialString(deviceVersion));
 
-                Directory.CreateDirectory(deviceSerial);
-                Directory.CreateDirectory(Path.Combine(deviceSerial, "autobackup"));
+                Directory.CreateDirectory(path);
+                Directory.CreateDirectory(Path.Combine(path, "autobackup"));
             }
 
-            return deviceSerial;
+            return path;
         }
 
         public static string getDatabaseDirectory()
