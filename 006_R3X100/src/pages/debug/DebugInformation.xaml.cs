@@ -112,11 +112,11 @@ namespace R3X_1_0_0.pages.debug
 
                 var backBuffer = (byte*)remoteDisplayImage.BackBuffer;
                 int index = 0;
-                for (int f = 0; f < height; f++)
+                for (int y = 0; y < height; y++)
                 {
-                    for (int i = 0; i < width; i++)
+                    for (int x = 0; x < width; x++)
                     {
-                        int off = (i * 3) + (f * remoteDisplayImage.BackBufferStride);
+                        int off = (x * 3) + (y * remoteDisplayImage.BackBufferStride);
 
                         ushort data = (ushort)(imagedata[index++] << 8 | imagedata[index++]);
 
