@@ -48,10 +48,10 @@ namespace R3X_1_0_0
                     
 
                     Device.sendMessage(DeviceModeMessage.GETDEVICEMODE, null);
-                    Message om = Device.readMessage(true);
-                    if (om != null && om.messageID == DeviceModeMessage.GETDEVICEMODE)
+                    Message answer = Device.readMessage(true);
+                    if (answer != null && answer.messageID == DeviceModeMessage.GETDEVICEMODE)
                     {
-                        DeviceModeMessage bdm = new DeviceModeMessage(om.data);
+                        DeviceModeMessage bdm = new DeviceModeMessage(answer.data);
                         if (bdm.devicemode == (int)DeviceModeMessage.DEVICEMODE.BOOTLOADER)
                         {
                             throw new Exception("Device is in bootloader mode");
