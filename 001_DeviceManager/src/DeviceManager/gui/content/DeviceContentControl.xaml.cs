@@ -250,10 +250,10 @@ namespace DeviceManager.gui.content
                         {
                             try
                             {
-                                string f = "";
+                                string instanceParam = "";
                                 if (ApplicationData.InstanceName != "")
-                                    f = " -instance=" + ApplicationData.InstanceName;
-                                updateManager.startUpdater("-startupdate" + f);
+                                    instanceParam = " -instance=" + ApplicationData.InstanceName;
+                                updateManager.startUpdater("-startupdate" + instanceParam);
                             }
                             catch (Exception) { }
 
@@ -299,10 +299,10 @@ namespace DeviceManager.gui.content
                         {
                             try
                             {
-                                string f = "";
+                                string instanceParam = "";
                                 if (ApplicationData.InstanceName != "")
-                                    f = " -instance=" + ApplicationData.InstanceName;
-                                updateManager.startUpdater("-startupdate" + f);
+                                    instanceParam = " -instance=" + ApplicationData.InstanceName;
+                                updateManager.startUpdater("-startupdate" + instanceParam);
                             }
                             catch (Exception) { }
 
@@ -648,10 +648,10 @@ namespace DeviceManager.gui.content
                 {
                     try
                     {
-                        string f = "";
+                        string instanceParam = "";
                         if (ApplicationData.InstanceName != "")
-                            f = " -instance=" + ApplicationData.InstanceName;
-                        new OnlineUpdate.UpdateManager(deviceManagerData["app_dir"], deviceManagerData["locale"]).startUpdater("-packagemanager" + f);
+                            instanceParam = " -instance=" + ApplicationData.InstanceName;
+                        new OnlineUpdate.UpdateManager(deviceManagerData["app_dir"], deviceManagerData["locale"]).startUpdater("-packagemanager" + instanceParam);
                     }
                     catch (Exception) { }
 
@@ -1517,10 +1517,10 @@ namespace DeviceManager.gui.content
                         {
                             try
                             {
-                                string f = "";
+                                string instanceParam = "";
                                 if (ApplicationData.InstanceName != "")
-                                    f = " -instance=" + ApplicationData.InstanceName;
-                                new OnlineUpdate.UpdateManager(getData()["app_dir"], getData()["locale"]).startUpdater("-startupdate" + f);
+                                    instanceParam = " -instance=" + ApplicationData.InstanceName;
+                                new OnlineUpdate.UpdateManager(getData()["app_dir"], getData()["locale"]).startUpdater("-startupdate" + instanceParam);
                             }
                             catch (Exception) { }
 
@@ -1680,10 +1680,10 @@ namespace DeviceManager.gui.content
                         {
                             try
                             {
-                                string f = "";
+                                string instanceParam = "";
                                 if (ApplicationData.InstanceName != "")
-                                    f = " -instance=" + ApplicationData.InstanceName;
-                                new OnlineUpdate.UpdateManager(getData()["app_dir"], deviceManagerData["locale"]).startUpdater("-startupdate" + f);
+                                    instanceParam = " -instance=" + ApplicationData.InstanceName;
+                                new OnlineUpdate.UpdateManager(getData()["app_dir"], deviceManagerData["locale"]).startUpdater("-startupdate" + instanceParam);
                             }
                             catch { }
 
@@ -1709,10 +1709,10 @@ namespace DeviceManager.gui.content
             {
                 try
                 {
-                    string f = "";
+                    string instanceParam = "";
                     if (ApplicationData.InstanceName != "")
-                        f = " -instance=" + ApplicationData.InstanceName;
-                    new OnlineUpdate.UpdateManager(getData()["app_dir"], deviceManagerData["locale"]).startUpdater("-startupdate" + f);
+                        instanceParam = " -instance=" + ApplicationData.InstanceName;
+                    new OnlineUpdate.UpdateManager(getData()["app_dir"], deviceManagerData["locale"]).startUpdater("-startupdate" + instanceParam);
                 }
                 catch (Exception) { }
 
