@@ -146,10 +146,10 @@ namespace DeviceManager.gui.content
             deviceManagerData.Add("locale", regkey.GetValue("Locale", getDefaultLanguage()).ToString());
             deviceManagerData.Add("scale", regkey.GetValue("DisplayScale", "100").ToString());
             deviceManagerData.Add("autoopen_expert", regkey.GetValue("AutoOpenExpert", "false").ToString());
-            RegistryKey regkeyu = Registry.CurrentUser.CreateSubKey(ApplicationData.RegistryPath + @"\Settings");
-            foreach (string key in regkeyu.GetValueNames())
+            RegistryKey settingsRegkey = Registry.CurrentUser.CreateSubKey(ApplicationData.RegistryPath + @"\Settings");
+            foreach (string key in settingsRegkey.GetValueNames())
             {
-                deviceManagerData.Add(key, regkeyu.GetValue(key, "").ToString());
+                deviceManagerData.Add(key, settingsRegkey.GetValue(key, "").ToString());
             }
 
             STHControlManager.init((deviceManagerData["locale"] == "deutsch") ? "de" : "en", null);
@@ -204,14 +204,14 @@ namespace DeviceManager.gui.content
             ManualManager.load(System.IO.Path.Combine(deviceManagerData["app_dir"], @"manual\manual.ini"), deviceManagerData["locale"]);
             showManualsButton(true);
 
-            int intval = Convert.ToInt16(regkey.GetValue("UpdateInterval", "1"));
-            if (intval > 0)
+            int updateInterval = Convert.ToInt16(regkey.GetValue("UpdateInterval", "1"));
+            if (updateInterval > 0)
             {
                 DateTime lastDate = ApplicationData.getLastUpdated();
                 DateTime now = DateTime.Now;
 
                 int days = (int)(now - lastDate).TotalDays;
-                if (((days >= 1) && (intval == 1)) || ((days >= 7) && (intval == 2)) || ((days >= 30) && (intval == 3)))
+                if (((days >= 1) && (updateInterval == 1)) || ((days >= 7) && (updateInterval == 2)) || ((days >= 30) && (updateInterval == 3)))
                 {
                     System.Threading.Thread updateThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(updateCheckThread));
                     updateThread.Start(true);
@@ -222,9 +222,9 @@ namespace DeviceManager.gui.content
             try
             {
                 NewsManager newsManager = new OnlineUpdate.NewsManager(ApplicationData.ApplicationPath, ApplicationData.RegistryPath);
-                long date1 = newsManager.getLatestInstalled();
-                long date2 = newsManager.getLastRead();
-                if (date1 > date2)
+                long latestInstalled = newsManager.getLatestInstalled();
+                long lastRead = newsManager.getLastRead();
+                if (latestInstalled > lastRead)
                 {
                     startedwithNews = true;
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
