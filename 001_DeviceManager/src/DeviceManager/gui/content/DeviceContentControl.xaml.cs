@@ -1114,10 +1114,10 @@ namespace DeviceManager.gui.content
                 stream.Read(buffer, 0, 2048);
 
             var offset = BitConverter.ToInt32(buffer, 60);
-            var uptime = BitConverter.ToInt32(buffer, offset + 8);
+            var timeStamp = BitConverter.ToInt32(buffer, offset + 8);
 
             var retval = new DateTime(1970, 1, 1, 0, 0, 0);
-            retval = retval.AddSeconds(uptime);
+            retval = retval.AddSeconds(timeStamp);
             retval = retval.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(retval).Hours);
             return retval;
         }
