@@ -29,8 +29,7 @@ namespace DeviceManager.communication {
             try {
                 comm.writeBytes(Encoding.ASCII.GetBytes("v"));
                 while(buffer.Count < 100) {
-                    int b = comm.readByte();
-                    buffer.Add((byte)b);
+                    buffer.Add(comm.readByte());
                     comm.ReadTimeout = 50;
                 }
             } catch { }

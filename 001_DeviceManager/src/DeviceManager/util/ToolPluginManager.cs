@@ -49,8 +49,7 @@ namespace DeviceManager.util {
         foreach (Type type in pluginTypes) {
           object pluginObject = Activator.CreateInstance(type);
           if (pluginObject is IPluginTool) {
-            IPluginTool plugin = (IPluginTool)pluginObject;
-            plugins.Add(plugin);
+            plugins.Add((IPluginTool)pluginObject);
           }
         }
         return plugins;

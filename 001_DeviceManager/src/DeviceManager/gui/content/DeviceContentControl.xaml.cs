@@ -229,8 +229,8 @@ namespace DeviceManager.gui.content
                     startedwithNews = true;
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                     {
-                        UserControl n = new DeviceManager.news.NewsPage(dict, deviceManagerData["locale"]);
-                        ((DeviceManager.news.NewsPage)n).Finished += OnPluginHandlerFinished;
+                        DeviceManager.news.NewsPage n = new DeviceManager.news.NewsPage(dict, deviceManagerData["locale"]);
+                        n.Finished += OnPluginHandlerFinished;
                         prepareShowPage(n);
                     }));
                 }
@@ -534,8 +534,8 @@ namespace DeviceManager.gui.content
                 news.Header = FindResource("MENU_NEWS");
                 news.Click += new RoutedEventHandler((object s, RoutedEventArgs a) =>
                 {
-                    UserControl w = new DeviceManager.news.NewsPage(dict, deviceManagerData["locale"]);
-                    ((DeviceManager.news.NewsPage)w).Finished += OnPluginHandlerFinished;
+                    DeviceManager.news.NewsPage w = new DeviceManager.news.NewsPage(dict, deviceManagerData["locale"]);
+                    w.Finished += OnPluginHandlerFinished;
                     prepareShowPage(w);
                 });
                 menu.Items.Add(news);
