@@ -52,8 +52,8 @@ namespace DeviceManager.communication.connection {
                     daisyChainMessage.fromBuffer(connectionMessage.data);
 
                     byte[] messageData = null;
-                    if(connectionMessage.data != null && connectionMessage.data.Length > 4) {
-                        messageData = connectionMessage.data.Skip(4).ToArray();
+                    if(connectionMessage.data != null && connectionMessage.data.Length > DaisyChainMessage.SIZE) {
+                        messageData = connectionMessage.data.Skip(DaisyChainMessage.SIZE).ToArray();
                     }
 
                     retval = new Message();

@@ -17,7 +17,7 @@ namespace DeviceManager.remotedesktop.filetransfer {
             var uploads = new Dictionary<string, BinaryWriter>();
             try {
                 using(NamedPipeClientStream pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut)) {
-                    pipe.Connect(15000);
+                    pipe.Connect(FileOpBroker.CONNECT_TIMEOUT);
                     while(true) {
                         string json = BrokerPipe.readMessage(pipe);
                         if(json == null) {

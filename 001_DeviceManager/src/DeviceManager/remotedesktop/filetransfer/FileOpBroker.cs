@@ -13,7 +13,7 @@ namespace DeviceManager.remotedesktop.filetransfer {
     /// exe (-filebroker=&lt;pipe&gt;, FileBrokerServer), elevated where the program dir is not writable.
     /// </summary>
     internal class FileOpBroker : IDisposable {
-        private const int CONNECT_TIMEOUT = 15000; // Milliseconds, as long as the broker waits for the pipe
+        internal const int CONNECT_TIMEOUT = 15000; // Milliseconds, as long as the broker waits for the pipe
 
         private readonly NamedPipeServerStream pipe;
 
