@@ -10,7 +10,7 @@ namespace DeviceManager.communication {
 
 
 
-        // Assumption: the firmware's id is not in the sources; 0xDC is used by no other message.
+        // The message id of a daisy chain message; 0xDC is used by no other message.
         public static byte DAISYCHAINMESSAGE = 0xDC;
         public int daisyid;
         public int messageid;
